@@ -1,0 +1,225 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Threading;
+using Wpf.Ui.Controls;
+
+namespace App.Login
+{
+    public sealed partial class MainPage
+    {
+        private bool isTranslateMode;
+        private bool lastWasTranslation;
+        private DispatcherTimer? statusTimer;
+
+        public MainPage()
+        {
+            InitializeComponent();
+
+            UpdateHotkeyTexts();
+
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+            AppHost.Instance2.bhd(OnRecordingStarted);
+            AppHost.Instance2.bhf(OnProcessing);
+            AppHost.Instance2.cuh += OnTextUpdated;
+            AppHost.Instance2.bhj(OnModeReset);
+            AppHost.Instance2.bhh(OnModeReset);
+            AppHost.Instance2.bhf(OnRecordingToggled);
+            AppHost.Instance2.bhv(OnSettingsChanged);
+            AppHost.Instance2.bhl(OnQuotaExhausted);
+        }
+
+        private static readonly Brush ActiveTabBrush = (Brush)System.Windows.Application.Current.FindResource(ResourceStrings.yu(1849996318));
+
+        private static readonly Brush InactiveTabBrush = Brushes.Transparent;
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            UpdateHotkeyTexts();
+            StartupBorder.Visibility = AppSettings.amr().IsQuotaExhausted ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            statusTimer?.Stop();
+            AppHost.Instance2.bhe(OnRecordingStarted);
+            AppHost.Instance2.bhg(OnProcessing);
+            AppHost.Instance2.cuh -= OnTextUpdated;
+            AppHost.Instance2.bhk(OnModeReset);
+            AppHost.Instance2.bhi(OnModeReset);
+            AppHost.Instance2.bhg(OnRecordingToggled);
+            AppHost.Instance2.bhw(OnSettingsChanged);
+            AppHost.Instance2.bhm(OnQuotaExhausted);
+        }
+
+        private void OnActivateTabClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            isTranslateMode = false;
+            UpdateTabStyles();
+            ShowModePanel();
+        }
+
+        private void OnTranslateTabClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            isTranslateMode = true;
+            UpdateTabStyles();
+            ShowModePanel();
+        }
+
+        private void UpdateTabStyles()
+        {
+            if (isTranslateMode)
+            {
+                ActivateTab.Background = InactiveTabBrush;
+                ActivateIcon.Foreground = (Brush)FindResource(ResourceStrings.yu(1849997306));
+                ActivateIcon.Opacity = 0.6;
+                ActivateLabel.Foreground = (Brush)FindResource(ResourceStrings.yu(1849997306));
+                ActivateLabel.Opacity = 0.6;
+                TranslateTab.Background = ActiveTabBrush;
+                TranslateIcon.Foreground = System.Windows.Media.Brushes.White;
+                TranslateIcon.Opacity = 1.0;
+                TranslateLabel.Foreground = System.Windows.Media.Brushes.White;
+                TranslateLabel.Opacity = 1.0;
+                return;
+            }
+            ActivateTab.Background = ActiveTabBrush;
+            ActivateIcon.Foreground = System.Windows.Media.Brushes.White;
+            ActivateIcon.Opacity = 1.0;
+            ActivateLabel.Foreground = System.Windows.Media.Brushes.White;
+            ActivateLabel.Opacity = 1.0;
+            TranslateTab.Background = InactiveTabBrush;
+            TranslateIcon.Foreground = (Brush)FindResource(ResourceStrings.yu(1849997306));
+            TranslateIcon.Opacity = 0.6;
+            TranslateLabel.Foreground = (Brush)FindResource(ResourceStrings.yu(1849997306));
+            TranslateLabel.Opacity = 0.6;
+        }
+
+        private void HideAllPanels()
+        {
+            ActivatePanel.Visibility = Visibility.Collapsed;
+            TranslatePanel.Visibility = Visibility.Collapsed;
+            StatusPanel.Visibility = Visibility.Collapsed;
+            TranslationPanel.Visibility = Visibility.Collapsed;
+            ErrorPanel.Visibility = Visibility.Collapsed;
+        }
+
+        private void ShowModePanel()
+        {
+            statusTimer?.Stop();
+            HideAllPanels();
+            if (isTranslateMode)
+            {
+                TranslatePanel.Visibility = Visibility.Visible;
+                return;
+            }
+            ActivatePanel.Visibility = Visibility.Visible;
+        }
+
+        private void UpdateHotkeyTexts()
+        {
+            var activateHotkey = AppSettings.amr().ActivateHotkey.DisplayString;
+            var translateHotkey = AppSettings.amr().TranslateHotkey?.DisplayString ?? ResourceStrings.yu(1849983819);
+
+            ActivateHotkeyText.Text = activateHotkey;
+            TranslateHotkeyText.Text = translateHotkey;
+            ActivateHotkeyHint.Text = activateHotkey;
+            TranslateHotkeyHint.Text = activateHotkey;
+            TargetLanguageText.Text = ResourceStrings.yu(1849997274) + AppSettings.amr().TranslateTargetLanguage;
+        }
+
+        private void OnRecordingStarted()
+        {
+            Dispatcher.Invoke(ShowListeningStatus);
+        }
+
+        private void OnRecordingToggled(bool isRecording)
+        {
+            var state = new ToggleUpdateState();
+            state.PageOwner = this;
+            state.IsRecording = isRecording;
+            Dispatcher.Invoke(state.Apply);
+        }
+
+        private void OnProcessing()
+        {
+            Dispatcher.Invoke(ShowProcessingStatus);
+        }
+
+        private void OnTextUpdated(string source, string result)
+        {
+            var state = new TextUpdateState();
+            state.PageOwner = this;
+            state.ResultText = result;
+            state.SourceText = source;
+            Dispatcher.Invoke(state.Apply);
+        }
+
+        private void OnModeReset()
+        {
+            Dispatcher.Invoke(ShowModePanel);
+        }
+
+        private void OnSettingsChanged()
+        {
+            Dispatcher.Invoke(UpdateHotkeyTexts);
+        }
+
+        private void OnQuotaExhausted()
+        {
+            Dispatcher.Invoke(ShowQuotaBanner);
+        }
+
+        private void OnCloseButtonClick(object sender, RoutedEventArgs e)
+        {
+            if (Window.GetWindow(this) is MainWindow mainWindow)
+            {
+                mainWindow.NavigateToOptions();
+            }
+        }
+
+        private void OnClearClick(object sender, RoutedEventArgs e)
+        {
+            InputTextBox.Text = string.Empty;
+            OutputTextBox.Text = string.Empty;
+        }
+
+        private void ShowListeningStatus()
+        {
+            lastWasTranslation = false;
+            statusTimer?.Stop();
+            HideAllPanels();
+            StatusPanel.Visibility = Visibility.Visible;
+            StatusText.Text = ResourceStrings.yu(1849997163);
+            StatusText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(ResourceStrings.yu(1849997172)));
+            StatusDot.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(ResourceStrings.yu(1849997172)));
+        }
+
+        private void ShowProcessingStatus()
+        {
+            HideAllPanels();
+            TranslationPanel.Visibility = Visibility.Visible;
+            TranslationText.Text = lastWasTranslation ? ResourceStrings.yu(1849997139) : ResourceStrings.yu(1849997126);
+        }
+
+        private void ShowQuotaBanner()
+        {
+            StartupBorder.Visibility = Visibility.Visible;
+        }
+
+        private sealed partial class TextUpdateState
+        {
+            public MainPage? PageOwner;
+            public string? ResultText;
+            public string? SourceText;
+            public EventHandler? CompletedHandler;
+        }
+
+        private sealed partial class ToggleUpdateState
+        {
+            public MainPage? PageOwner;
+            public bool IsRecording;
+        }
+    }
+}

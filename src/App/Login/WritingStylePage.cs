@@ -1,0 +1,469 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace App.Login
+{
+    public sealed partial class WritingStylePage : System.Windows.Controls.Page
+    {
+        private List<WritingStyleItem>? builtInStyles;
+        private readonly HttpClient httpClient = new();
+        private bool showBuiltIn = true; // true = 内置风格, false = 自定义风格
+
+        public WritingStylePage()
+        {
+            InitializeComponent();
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+            AppHost.Instance2.bhl(OnQuotaExhausted);
+        }
+
+        private void OnUnloaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            AppHost.Instance2.bhm(OnQuotaExhausted);
+        }
+
+        private void OnQuotaExhausted()
+        {
+            Dispatcher.Invoke(ShowQuotaBanner);
+        }
+
+        private void ShowQuotaBanner()
+        {
+            quotaBanner.Visibility = System.Windows.Visibility.Visible;
+        }
+
+        private async void OnLoaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            var win = System.Windows.Window.GetWindow(this);
+            if (win is not null)
+            {
+                ApplyMaxHeight(win.ActualHeight);
+                win.SizeChanged += OnWindowSizeChanged;
+            }
+            await FetchStylesAsync();
+            await EnsureSelectedStyleAsync();
+        }
+
+        private void OnWindowSizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
+        {
+            ApplyMaxHeight(e.NewSize.Height);
+        }
+
+        private void ApplyMaxHeight(double windowHeight)
+        {
+            double mh = System.Math.Max(200, windowHeight - 32);
+            builtInScroller.MaxHeight = mh;
+            customScroller.MaxHeight = mh;
+        }
+
+        private async Task FetchStylesAsync()
+        {
+            var token = AppSettings.amr().AuthToken;
+            if (string.IsNullOrEmpty(token))
+            {
+                contentGrid.Visibility = System.Windows.Visibility.Collapsed;
+                loadingPanel.Visibility = System.Windows.Visibility.Visible;
+                loadingText.Text = ResourceStrings.yu(1849996773);
+                if (loadingPanel.Children[0] is Wpf.Ui.Controls.ProgressRing ring)
+                    ring.Visibility = System.Windows.Visibility.Collapsed;
+                return;
+            }
+
+            contentGrid.Visibility = System.Windows.Visibility.Collapsed;
+            loadingPanel.Visibility = System.Windows.Visibility.Visible;
+            loadingText.Text = ResourceStrings.yu(1849996766);
+            if (loadingPanel.Children[0] is Wpf.Ui.Controls.ProgressRing spinner)
+                spinner.Visibility = System.Windows.Visibility.Visible;
+
+            try
+            {
+                var baseUrl = AppSettings.amr().BackendUrl.TrimEnd('/');
+                var request = new HttpRequestMessage(HttpMethod.Get,
+                    $"{baseUrl}/api/v1/writing-styles");
+                if (!string.IsNullOrEmpty(token))
+                    request.Headers.Authorization =
+                        new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+                var response = await httpClient.SendAsync(request);
+                if (response.IsSuccessStatusCode)
+                {
+                    var json = await response.Content.ReadAsStringAsync();
+                    var options = new System.Text.Json.JsonSerializerOptions
+                        { PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.SnakeCaseLower };
+                    builtInStyles = System.Text.Json.JsonSerializer.Deserialize<List<WritingStyleItem>>(json, options);
+                    RenderBuiltInStyles();
+                }
+            }
+            catch { }
+            contentGrid.Visibility = System.Windows.Visibility.Visible;
+            loadingPanel.Visibility = System.Windows.Visibility.Collapsed;
+            quotaBanner.Visibility = AppSettings.amr().IsQuotaExhausted ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            showBuiltIn = !AppSettings.amr().WritingStyleKey.StartsWith(ResourceStrings.yu(1849985988));
+            UpdateTabs();
+            UpdateSelection();
+        }
+
+        private async Task EnsureSelectedStyleAsync()
+        {
+            var token = AppSettings.amr().AuthToken;
+            if (string.IsNullOrEmpty(token)) return;
+
+            await BackendClient.aoh().cwz();
+
+            string saved = AppSettings.amr().WritingStyleKey;
+            if (saved.StartsWith(ResourceStrings.yu(1849985988)))
+            {
+                string id = saved[7..];
+                var item = BackendClient.aoh().aoh(id);
+                if (item is null)
+                    AppSettings.amr().WritingStyleKey = builtInStyles?.FirstOrDefault()?.Key ?? "ghost";
+            }
+
+            upgradeBadge.Visibility = AppSettings.amr().IsVip ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+            RenderCustomStyles();
+        }
+
+        private void RenderBuiltInStyles()
+        {
+            builtInStylesPanel.Children.Clear();
+            if (builtInStyles is null) return;
+
+            foreach (var s in builtInStyles)
+            {
+                var card = new System.Windows.Controls.Border
+                {
+                    Padding = new System.Windows.Thickness(14),
+                    Cursor = System.Windows.Input.Cursors.Hand,
+                    CornerRadius = new System.Windows.CornerRadius(8),
+                    Background = (System.Windows.Media.Brush)FindResource("brCard"),
+                    Tag = s.Key,
+                    Margin = new System.Windows.Thickness(0, 0, 0, 6),
+                };
+                card.PreviewMouseLeftButtonDown += OnBuiltInCardClick;
+
+                var inner = new System.Windows.Controls.StackPanel();
+                inner.Children.Add(new System.Windows.Controls.TextBlock
+                {
+                    Text = s.Name,
+                    FontSize = 13,
+                    FontWeight = System.Windows.FontWeights.SemiBold,
+                });
+                var desc = new System.Windows.Controls.TextBlock
+                {
+                    Text = s.Description,
+                    FontSize = 11,
+                    Opacity = 0.5,
+                    TextWrapping = System.Windows.TextWrapping.Wrap,
+                    Margin = new System.Windows.Thickness(0, 2, 0, 0),
+                };
+                inner.Children.Add(desc);
+
+                card.Child = inner;
+                builtInStylesPanel.Children.Add(card);
+            }
+        }
+
+        private void RenderCustomStyles()
+        {
+            customStylesPanel.Children.Clear();
+            var drafts = BackendClient.aoh().cww();
+
+            if (drafts.Count == 0)
+            {
+                emptyCustomText.Visibility = System.Windows.Visibility.Visible;
+                return;
+            }
+            emptyCustomText.Visibility = System.Windows.Visibility.Collapsed;
+
+            foreach (var d in drafts)
+            {
+                var card = new System.Windows.Controls.Border
+                {
+                    Padding = new System.Windows.Thickness(14),
+                    Cursor = System.Windows.Input.Cursors.Hand,
+                    CornerRadius = new System.Windows.CornerRadius(8),
+                    Background = (System.Windows.Media.Brush)FindResource("brCard"),
+                    Tag = ResourceStrings.yu(1849985988) + d.Id,
+                    Margin = new System.Windows.Thickness(0, 0, 0, 6),
+                };
+
+                var inner = new System.Windows.Controls.StackPanel();
+                var headerRow = new System.Windows.Controls.DockPanel();
+                var nameText = new System.Windows.Controls.TextBlock
+                {
+                    Text = d.cud, // Name
+                    FontSize = 13,
+                    FontWeight = System.Windows.FontWeights.SemiBold,
+                    VerticalAlignment = System.Windows.VerticalAlignment.Center,
+                };
+
+                var btnPanel = new System.Windows.Controls.StackPanel
+                {
+                    Orientation = System.Windows.Controls.Orientation.Horizontal,
+                    HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
+                };
+                var btnEdit = new System.Windows.Controls.Button
+                {
+                    Content = ResourceStrings.yu(1849996544),
+                    FontSize = 11,
+                    Padding = new System.Windows.Thickness(8, 2, 8, 2),
+                    Margin = new System.Windows.Thickness(4, 0, 0, 0),
+                    Cursor = System.Windows.Input.Cursors.Hand,
+                };
+                btnEdit.Click += async (_, _) =>
+                {
+                    var result = ShowStyleDialog(d.cud, d.cue);
+                    if (result is null) return;
+                    if (await BackendClient.aoh().aoh(d.Id, result.Value.Item1, result.Value.Item2))
+                    {
+                        await BackendClient.aoh().cwz();
+                        RenderCustomStyles();
+                    }
+                    else
+                        System.Windows.MessageBox.Show(ResourceStrings.yu(1849998052), ResourceStrings.yu(1849998025), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                };
+
+                var btnDelete = new System.Windows.Controls.Button
+                {
+                    Content = "删除",
+                    FontSize = 11,
+                    Padding = new System.Windows.Thickness(8, 2, 8, 2),
+                    Margin = new System.Windows.Thickness(4, 0, 0, 0),
+                    Cursor = System.Windows.Input.Cursors.Hand,
+                };
+                btnDelete.Click += async (_, _) =>
+                {
+                    if (System.Windows.MessageBox.Show("确认删除？", "确认", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) != System.Windows.MessageBoxResult.Yes) return;
+                    if (await BackendClient.aoh().cxa(d.Id))
+                    {
+                        if (AppSettings.amr().WritingStyleKey == ResourceStrings.yu(1849985988) + d.Id)
+                            AppSettings.amr().WritingStyleKey = builtInStyles?.FirstOrDefault()?.Key ?? "ghost";
+                        await BackendClient.aoh().cwz();
+                        RenderCustomStyles();
+                    }
+                    else
+                        System.Windows.MessageBox.Show("删除失败", ResourceStrings.yu(1849998025), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                };
+
+                btnPanel.Children.Add(btnEdit);
+                btnPanel.Children.Add(btnDelete);
+                System.Windows.Controls.DockPanel.SetDock(btnPanel, System.Windows.Controls.Dock.Right);
+
+                headerRow.Children.Add(btnPanel);
+                headerRow.Children.Add(nameText);
+
+                string descText = d.cue.Length > 60 ? d.cue[..60] + "…" : d.cue;
+                var desc = new System.Windows.Controls.TextBlock
+                {
+                    Text = descText,
+                    FontSize = 11,
+                    Opacity = 0.5,
+                    TextWrapping = System.Windows.TextWrapping.Wrap,
+                    Margin = new System.Windows.Thickness(0, 4, 0, 0),
+                };
+
+                inner.Children.Add(headerRow);
+                inner.Children.Add(desc);
+                card.Child = inner;
+
+                // Click to select
+                card.PreviewMouseLeftButtonDown += OnCustomCardClick;
+
+                customStylesPanel.Children.Add(card);
+            }
+
+            UpdateSelection();
+        }
+
+        private void OnBuiltInTabClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            showBuiltIn = true;
+            UpdateTabs();
+        }
+        private void OnCustomTabClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            showBuiltIn = false;
+            UpdateTabs();
+        }
+        private void UpdateTabs()
+        {
+            var brand = (System.Windows.Media.Brush)FindResource("brCard");
+
+            builtInTab.Background = showBuiltIn ? brand : System.Windows.Media.Brushes.Transparent;
+            customTab.Background = !showBuiltIn ? brand : System.Windows.Media.Brushes.Transparent;
+
+            builtInScroller.Visibility = showBuiltIn ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            customScroller.Visibility = !showBuiltIn ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+        }
+
+        private void OnBuiltInCardClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (string.IsNullOrEmpty(AppSettings.amr().AuthToken)) return;
+            if (sender is System.Windows.FrameworkElement fe && fe.Tag is string key)
+            {
+                AppSettings.amr().WritingStyleKey = key;
+                UpdateSelection();
+            }
+        }
+
+        private void OnCustomCardClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (string.IsNullOrEmpty(AppSettings.amr().AuthToken)) return;
+            var src = e.OriginalSource as System.Windows.FrameworkElement;
+            var fe = src;
+            while (fe is not null)
+            {
+                if (fe is System.Windows.Controls.Button) return;
+                fe = System.Windows.Media.VisualTreeHelper.GetParent(fe) as System.Windows.FrameworkElement;
+            }
+
+            if (sender is System.Windows.FrameworkElement el && el.Tag is string key)
+            {
+                AppSettings.amr().WritingStyleKey = key;
+                UpdateSelection();
+            }
+        }
+
+        private void UpdateSelection()
+        {
+            string saved = AppSettings.amr().WritingStyleKey;
+            var active = new System.Windows.Media.SolidColorBrush(
+                (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(ResourceStrings.yu(1849997439)));
+            var inactive = System.Windows.Media.Brushes.Transparent;
+
+            foreach (var child in builtInStylesPanel.Children)
+            {
+                if (child is System.Windows.Controls.Border b && b.Tag is string k)
+                {
+                    b.BorderBrush = k == saved ? active : inactive;
+                    b.BorderThickness = k == saved ? new(2) : new(0);
+                }
+            }
+            foreach (var child in customStylesPanel.Children)
+            {
+                if (child is System.Windows.Controls.Border b && b.Tag is string k)
+                {
+                    b.BorderBrush = k == saved ? active : inactive;
+                    b.BorderThickness = k == saved ? new(2) : new(0);
+                }
+            }
+        }
+
+        private async void OnAddClick(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (!BackendClient.aoh().cwy())
+            {
+                System.Windows.MessageBox.Show(ResourceStrings.yu(1849997889), ResourceStrings.yu(1849997898), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                return;
+            }
+
+            var result = ShowStyleDialog(null, null);
+            if (result is null) return;
+
+            addButton.IsEnabled = false;
+            var item = await BackendClient.aoh().aoh(result.Value.Item1, result.Value.Item2);
+            addButton.IsEnabled = true;
+
+            if (item is not null)
+            {
+                await BackendClient.aoh().cwz();
+                RenderCustomStyles();
+                AppSettings.amr().WritingStyleKey = string.Concat(ResourceStrings.yu(1849985988), item.Id);
+                UpdateSelection();
+            }
+            else
+                System.Windows.MessageBox.Show(ResourceStrings.yu(1849997824), ResourceStrings.yu(1849998025), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+        }
+
+        private void OnOpenOptionsClick(object sender, System.Windows.RoutedEventArgs e)
+        {
+            var win = System.Windows.Window.GetWindow(this) as MainWindow;
+            win?.NavigateToOptions();
+        }
+
+        private (string, string)? ShowStyleDialog(string? name, string? body)
+        {
+            var win = new System.Windows.Window
+            {
+                Title = name is not null ? ResourceStrings.yu(1849996493) : ResourceStrings.yu(1849996512),
+                Width = 460,
+                Height = 380,
+                WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner,
+                Owner = System.Windows.Window.GetWindow(this),
+                ResizeMode = System.Windows.ResizeMode.NoResize,
+            };
+
+            var panel = new System.Windows.Controls.StackPanel { Margin = new System.Windows.Thickness(20) };
+            panel.Children.Add(new System.Windows.Controls.TextBlock
+            {
+                Text = ResourceStrings.yu(1849996502),
+                FontSize = 12,
+                FontWeight = System.Windows.FontWeights.Medium,
+                Margin = new System.Windows.Thickness(0, 0, 0, 4),
+            });
+            var nameBox = new System.Windows.Controls.TextBox
+            {
+                Text = name ?? string.Empty,
+                FontSize = 13,
+                Padding = new System.Windows.Thickness(8, 6, 8, 6),
+            };
+            panel.Children.Add(nameBox);
+
+            panel.Children.Add(new System.Windows.Controls.TextBlock
+            {
+                Text = ResourceStrings.yu(1849996461),
+                FontSize = 12,
+                FontWeight = System.Windows.FontWeights.Medium,
+                Margin = new System.Windows.Thickness(0, 12, 0, 4),
+            });
+            var descBox = new System.Windows.Controls.TextBox
+            {
+                Text = body ?? string.Empty,
+                FontSize = 13,
+                AcceptsReturn = true,
+                TextWrapping = System.Windows.TextWrapping.Wrap,
+                Height = 150,
+                VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto,
+                Padding = new System.Windows.Thickness(8, 6, 8, 6),
+            };
+            panel.Children.Add(descBox);
+
+            var btnPanel = new System.Windows.Controls.StackPanel
+            {
+                Orientation = System.Windows.Controls.Orientation.Horizontal,
+                HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
+                Margin = new System.Windows.Thickness(0, 16, 0, 0),
+            };
+            var cancelBtn = new System.Windows.Controls.Button
+            {
+                Content = ResourceStrings.yu(1849996472),
+                Padding = new System.Windows.Thickness(20, 6, 20, 6),
+                Margin = new System.Windows.Thickness(0, 0, 8, 0),
+            };
+            var okBtn = new System.Windows.Controls.Button
+            {
+                Content = ResourceStrings.yu(1849996431),
+                Padding = new System.Windows.Thickness(20, 6, 20, 6),
+            };
+            cancelBtn.Click += (_, _) => win.Close();
+            okBtn.Click += (_, _) =>
+            {
+                win.DialogResult = true;
+                win.Close();
+            };
+            btnPanel.Children.Add(cancelBtn);
+            btnPanel.Children.Add(okBtn);
+            panel.Children.Add(btnPanel);
+
+            win.Content = panel;
+
+            if (win.ShowDialog() == true)
+                return (nameBox.Text.Trim(), descBox.Text.Trim());
+
+            return null;
+        }
+
+        private sealed record WritingStyleItem(string Key, string Name, string Description, string Icon, int SortOrder);
+    }
+}

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+
+public sealed partial class HistoryViewModel : ViewModelBase
+{
+    private string _searchText = string.Empty;
+
+    public HistoryViewModel()
+    {
+        History.CollectionChanged += OnHistoryChanged;
+    }
+
+    public string SearchText
+    {
+        get => _searchText;
+        set
+        {
+            SetProperty(ref _searchText, value, StringCache.Get(1849982984));
+            OnPropertyChanged(StringCache.Get(1849983841));
+        }
+    }
+
+    public ObservableCollection<HistoryItem> History => UsageStatistics.GetInstance().History;
+
+    public IEnumerable<HistoryItem> FilteredHistory
+    {
+        get
+        {
+            if (string.IsNullOrWhiteSpace(SearchText))
+            {
+                return History;
+            }
+
+            return History.Where(MatchesSearch);
+        }
+    }
+}
