@@ -4,14 +4,19 @@ using System.Threading.Tasks;
 /// <summary>
 /// 语音输入浮窗视图模型
 /// </summary>
-public sealed partial class SpeechInputView : ViewModelBase
+public sealed partial class OverlayViewModel : ViewModelBase
 {
-    private SpeechDisplayMode _displayMode;
+    private OverlayState _displayMode;
     private float _audioLevel;
     private bool _isTranslateMode;
     private string _partialText = string.Empty;
 
-    public SpeechInputView()
+    /// <summary>
+    /// 完成或出错后保持显示的时间
+    /// </summary>
+    private const int ResetDelayMilliseconds = 1500;
+
+    public OverlayViewModel()
     {
         var host = AppHost.Instance2;
         host.SubscribeRecordingStarted(new Action(OnRecordingStarted));
@@ -24,7 +29,7 @@ public sealed partial class SpeechInputView : ViewModelBase
         host.SubscribeAudioLevelChanged(new Action<float>(OnAudioLevelChanged));
     }
 
-    public SpeechDisplayMode DisplayMode
+    public OverlayState DisplayMode
     {
         get => _displayMode;
         set => SetProperty(ref _displayMode, value, StringCache.Get(1849983914));
@@ -57,7 +62,31 @@ public sealed partial class SpeechInputView : ViewModelBase
         await Task.Delay(delayMilliseconds);
         if (DisplayMode == mode)
         {
-            DisplayMode = SpeechDisplayMode.Idle;
+            DisplayMode = OverlayState.Hidden;
         }
     }
+
+    private void OnRecordingStarted() => DisplayMode = OverlayState.RecordingWaveform;
+
+    private void OnAudioLevelChanged(float level) => AudioLevel = level;
+
+    private void OnTranslateModeChanged(bool isTranslate) => IsTranslateMode = isTranslate;
+
+    private void OnRecordingStopped() => DisplayMode = OverlayState.Spinner;
+
+    private void OnProcessingStarted() => DisplayMode = OverlayState.OutputWarning;
+
+    private void OnProcessingCompleted()
+    {
+        DisplayMode = OverlayState.Confirmed;
+        _ = ResetDisplayModeAfterDelayAsync(ResetDelayMilliseconds);
+    }
+
+    private void OnErrorOccurred()
+    {
+        DisplayMode = OverlayState.Error;
+        _ = ResetDisplayModeAfterDelayAsync(ResetDelayMilliseconds);
+    }
+
+    private void OnRecordingCancelled() => DisplayMode = OverlayState.Hidden;
 }

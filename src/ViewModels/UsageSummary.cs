@@ -1,9 +1,11 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 
 /// <summary>
 /// 使用统计视图模型
 /// </summary>
-public sealed partial class UsageSummary : ViewModelBase
+public sealed partial class StatsViewModel : ViewModelBase
 {
     private static string NumberFormat => StringCache.Get(1849983726);
 
@@ -78,4 +80,24 @@ public sealed partial class UsageSummary : ViewModelBase
             return rate.ToString(StringCache.Get(1849986760)) + StringCache.Get(1849983731);
         }
     }
+
+    public List<HistoryItem> GetTodaySessions() => SessionsSince(DateTime.Today);
+
+    public double GetTodayDuration() => GetTodaySessions().Sum(h => h.Duration);
+
+    public int GetTodayCharacters() => GetTodaySessions().Sum(h => h.Characters);
+
+    /// <summary>
+    /// 本周（自周一 0 点起）的听写
+    /// </summary>
+    public List<HistoryItem> GetWeekSessions() =>
+        SessionsSince(DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7)));
+
+    public double GetWeekDuration() => GetWeekSessions().Sum(h => h.Duration);
+
+    public int GetWeekCharacters() => GetWeekSessions().Sum(h => h.Characters);
+
+    public void ClearHistory() => Stats.Clear();
+
+    private List<HistoryItem> SessionsSince(DateTime start) => Stats.History.Where(h => h.Timestamp >= start).ToList();
 }

@@ -21,37 +21,37 @@ namespace App.Login
 
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
-            AppHost.Instance2.bhd(OnRecordingStarted);
-            AppHost.Instance2.bhf(OnProcessing);
-            AppHost.Instance2.cuh += OnTextUpdated;
-            AppHost.Instance2.bhj(OnModeReset);
-            AppHost.Instance2.bhh(OnModeReset);
-            AppHost.Instance2.bhf(OnRecordingToggled);
-            AppHost.Instance2.bhv(OnSettingsChanged);
-            AppHost.Instance2.bhl(OnQuotaExhausted);
+            AppHost.Instance2.SubscribeRecordingStarted(OnRecordingStarted);
+            AppHost.Instance2.SubscribeRecordingStopped(OnProcessing);
+            AppHost.Instance2.TextUpdated += OnTextUpdated;
+            AppHost.Instance2.SubscribeErrorOccurred(OnModeReset);
+            AppHost.Instance2.SubscribeRecordingCancelled(OnModeReset);
+            AppHost.Instance2.SubscribeTranslateModeChanged(OnRecordingToggled);
+            AppHost.Instance2.SubscribeSettingsChanged(OnSettingsChanged);
+            AppHost.Instance2.SubscribeQuotaExhausted(OnQuotaExhausted);
         }
 
-        private static readonly Brush ActiveTabBrush = (Brush)System.Windows.Application.Current.FindResource(ResourceStrings.yu(1849996318));
+        private static readonly Brush ActiveTabBrush = (Brush)System.Windows.Application.Current.FindResource(StringCache.Get(1849996318));
 
         private static readonly Brush InactiveTabBrush = Brushes.Transparent;
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             UpdateHotkeyTexts();
-            StartupBorder.Visibility = AppSettings.amr().IsQuotaExhausted ? Visibility.Visible : Visibility.Collapsed;
+            StartupBorder.Visibility = AppSettings.GetInstance().IsQuotaExhausted ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             statusTimer?.Stop();
-            AppHost.Instance2.bhe(OnRecordingStarted);
-            AppHost.Instance2.bhg(OnProcessing);
-            AppHost.Instance2.cuh -= OnTextUpdated;
-            AppHost.Instance2.bhk(OnModeReset);
-            AppHost.Instance2.bhi(OnModeReset);
-            AppHost.Instance2.bhg(OnRecordingToggled);
-            AppHost.Instance2.bhw(OnSettingsChanged);
-            AppHost.Instance2.bhm(OnQuotaExhausted);
+            AppHost.Instance2.UnsubscribeRecordingStarted(OnRecordingStarted);
+            AppHost.Instance2.UnsubscribeRecordingStopped(OnProcessing);
+            AppHost.Instance2.TextUpdated -= OnTextUpdated;
+            AppHost.Instance2.UnsubscribeErrorOccurred(OnModeReset);
+            AppHost.Instance2.UnsubscribeRecordingCancelled(OnModeReset);
+            AppHost.Instance2.UnsubscribeTranslateModeChanged(OnRecordingToggled);
+            AppHost.Instance2.UnsubscribeSettingsChanged(OnSettingsChanged);
+            AppHost.Instance2.UnsubscribeQuotaExhausted(OnQuotaExhausted);
         }
 
         private void OnActivateTabClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -73,9 +73,9 @@ namespace App.Login
             if (isTranslateMode)
             {
                 ActivateTab.Background = InactiveTabBrush;
-                ActivateIcon.Foreground = (Brush)FindResource(ResourceStrings.yu(1849997306));
+                ActivateIcon.Foreground = (Brush)FindResource(StringCache.Get(1849997306));
                 ActivateIcon.Opacity = 0.6;
-                ActivateLabel.Foreground = (Brush)FindResource(ResourceStrings.yu(1849997306));
+                ActivateLabel.Foreground = (Brush)FindResource(StringCache.Get(1849997306));
                 ActivateLabel.Opacity = 0.6;
                 TranslateTab.Background = ActiveTabBrush;
                 TranslateIcon.Foreground = System.Windows.Media.Brushes.White;
@@ -90,9 +90,9 @@ namespace App.Login
             ActivateLabel.Foreground = System.Windows.Media.Brushes.White;
             ActivateLabel.Opacity = 1.0;
             TranslateTab.Background = InactiveTabBrush;
-            TranslateIcon.Foreground = (Brush)FindResource(ResourceStrings.yu(1849997306));
+            TranslateIcon.Foreground = (Brush)FindResource(StringCache.Get(1849997306));
             TranslateIcon.Opacity = 0.6;
-            TranslateLabel.Foreground = (Brush)FindResource(ResourceStrings.yu(1849997306));
+            TranslateLabel.Foreground = (Brush)FindResource(StringCache.Get(1849997306));
             TranslateLabel.Opacity = 0.6;
         }
 
@@ -119,14 +119,14 @@ namespace App.Login
 
         private void UpdateHotkeyTexts()
         {
-            var activateHotkey = AppSettings.amr().ActivateHotkey.DisplayString;
-            var translateHotkey = AppSettings.amr().TranslateHotkey?.DisplayString ?? ResourceStrings.yu(1849983819);
+            var activateHotkey = AppSettings.GetInstance().ActivateHotkey.DisplayString;
+            var translateHotkey = AppSettings.GetInstance().TranslateHotkey?.DisplayString ?? StringCache.Get(1849983819);
 
             ActivateHotkeyText.Text = activateHotkey;
             TranslateHotkeyText.Text = translateHotkey;
             ActivateHotkeyHint.Text = activateHotkey;
             TranslateHotkeyHint.Text = activateHotkey;
-            TargetLanguageText.Text = ResourceStrings.yu(1849997274) + AppSettings.amr().TranslateTargetLanguage;
+            TargetLanguageText.Text = StringCache.Get(1849997274) + AppSettings.GetInstance().TranslateTargetLanguage;
         }
 
         private void OnRecordingStarted()
@@ -191,16 +191,16 @@ namespace App.Login
             statusTimer?.Stop();
             HideAllPanels();
             StatusPanel.Visibility = Visibility.Visible;
-            StatusText.Text = ResourceStrings.yu(1849997163);
-            StatusText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(ResourceStrings.yu(1849997172)));
-            StatusDot.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(ResourceStrings.yu(1849997172)));
+            StatusText.Text = StringCache.Get(1849997163);
+            StatusText.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(StringCache.Get(1849997172)));
+            StatusDot.Fill = new SolidColorBrush((Color)ColorConverter.ConvertFromString(StringCache.Get(1849997172)));
         }
 
         private void ShowProcessingStatus()
         {
             HideAllPanels();
             TranslationPanel.Visibility = Visibility.Visible;
-            TranslationText.Text = lastWasTranslation ? ResourceStrings.yu(1849997139) : ResourceStrings.yu(1849997126);
+            TranslationText.Text = lastWasTranslation ? StringCache.Get(1849997139) : StringCache.Get(1849997126);
         }
 
         private void ShowQuotaBanner()

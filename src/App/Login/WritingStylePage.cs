@@ -16,12 +16,12 @@ namespace App.Login
             InitializeComponent();
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
-            AppHost.Instance2.bhl(OnQuotaExhausted);
+            AppHost.Instance2.SubscribeQuotaExhausted(OnQuotaExhausted);
         }
 
         private void OnUnloaded(object sender, System.Windows.RoutedEventArgs e)
         {
-            AppHost.Instance2.bhm(OnQuotaExhausted);
+            AppHost.Instance2.UnsubscribeQuotaExhausted(OnQuotaExhausted);
         }
 
         private void OnQuotaExhausted()
@@ -60,12 +60,12 @@ namespace App.Login
 
         private async Task FetchStylesAsync()
         {
-            var token = AppSettings.amr().AuthToken;
+            var token = AppSettings.GetInstance().AuthToken;
             if (string.IsNullOrEmpty(token))
             {
                 contentGrid.Visibility = System.Windows.Visibility.Collapsed;
                 loadingPanel.Visibility = System.Windows.Visibility.Visible;
-                loadingText.Text = ResourceStrings.yu(1849996773);
+                loadingText.Text = StringCache.Get(1849996773);
                 if (loadingPanel.Children[0] is Wpf.Ui.Controls.ProgressRing ring)
                     ring.Visibility = System.Windows.Visibility.Collapsed;
                 return;
@@ -73,13 +73,13 @@ namespace App.Login
 
             contentGrid.Visibility = System.Windows.Visibility.Collapsed;
             loadingPanel.Visibility = System.Windows.Visibility.Visible;
-            loadingText.Text = ResourceStrings.yu(1849996766);
+            loadingText.Text = StringCache.Get(1849996766);
             if (loadingPanel.Children[0] is Wpf.Ui.Controls.ProgressRing spinner)
                 spinner.Visibility = System.Windows.Visibility.Visible;
 
             try
             {
-                var baseUrl = AppSettings.amr().BackendUrl.TrimEnd('/');
+                var baseUrl = AppSettings.GetInstance().BackendUrl.TrimEnd('/');
                 var request = new HttpRequestMessage(HttpMethod.Get,
                     $"{baseUrl}/api/v1/writing-styles");
                 if (!string.IsNullOrEmpty(token))
@@ -98,29 +98,29 @@ namespace App.Login
             catch { }
             contentGrid.Visibility = System.Windows.Visibility.Visible;
             loadingPanel.Visibility = System.Windows.Visibility.Collapsed;
-            quotaBanner.Visibility = AppSettings.amr().IsQuotaExhausted ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-            showBuiltIn = !AppSettings.amr().WritingStyleKey.StartsWith(ResourceStrings.yu(1849985988));
+            quotaBanner.Visibility = AppSettings.GetInstance().IsQuotaExhausted ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            showBuiltIn = !AppSettings.GetInstance().WritingStyleKey.StartsWith(StringCache.Get(1849985988));
             UpdateTabs();
             UpdateSelection();
         }
 
         private async Task EnsureSelectedStyleAsync()
         {
-            var token = AppSettings.amr().AuthToken;
+            var token = AppSettings.GetInstance().AuthToken;
             if (string.IsNullOrEmpty(token)) return;
 
             await BackendClient.aoh().cwz();
 
-            string saved = AppSettings.amr().WritingStyleKey;
-            if (saved.StartsWith(ResourceStrings.yu(1849985988)))
+            string saved = AppSettings.GetInstance().WritingStyleKey;
+            if (saved.StartsWith(StringCache.Get(1849985988)))
             {
                 string id = saved[7..];
                 var item = BackendClient.aoh().aoh(id);
                 if (item is null)
-                    AppSettings.amr().WritingStyleKey = builtInStyles?.FirstOrDefault()?.Key ?? "ghost";
+                    AppSettings.GetInstance().WritingStyleKey = builtInStyles?.FirstOrDefault()?.Key ?? "ghost";
             }
 
-            upgradeBadge.Visibility = AppSettings.amr().IsVip ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+            upgradeBadge.Visibility = AppSettings.GetInstance().IsVip ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
             RenderCustomStyles();
         }
 
@@ -184,7 +184,7 @@ namespace App.Login
                     Cursor = System.Windows.Input.Cursors.Hand,
                     CornerRadius = new System.Windows.CornerRadius(8),
                     Background = (System.Windows.Media.Brush)FindResource("brCard"),
-                    Tag = ResourceStrings.yu(1849985988) + d.Id,
+                    Tag = StringCache.Get(1849985988) + d.Id,
                     Margin = new System.Windows.Thickness(0, 0, 0, 6),
                 };
 
@@ -205,7 +205,7 @@ namespace App.Login
                 };
                 var btnEdit = new System.Windows.Controls.Button
                 {
-                    Content = ResourceStrings.yu(1849996544),
+                    Content = StringCache.Get(1849996544),
                     FontSize = 11,
                     Padding = new System.Windows.Thickness(8, 2, 8, 2),
                     Margin = new System.Windows.Thickness(4, 0, 0, 0),
@@ -221,7 +221,7 @@ namespace App.Login
                         RenderCustomStyles();
                     }
                     else
-                        System.Windows.MessageBox.Show(ResourceStrings.yu(1849998052), ResourceStrings.yu(1849998025), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                        System.Windows.MessageBox.Show(StringCache.Get(1849998052), StringCache.Get(1849998025), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                 };
 
                 var btnDelete = new System.Windows.Controls.Button
@@ -237,13 +237,13 @@ namespace App.Login
                     if (System.Windows.MessageBox.Show("确认删除？", "确认", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) != System.Windows.MessageBoxResult.Yes) return;
                     if (await BackendClient.aoh().cxa(d.Id))
                     {
-                        if (AppSettings.amr().WritingStyleKey == ResourceStrings.yu(1849985988) + d.Id)
-                            AppSettings.amr().WritingStyleKey = builtInStyles?.FirstOrDefault()?.Key ?? "ghost";
+                        if (AppSettings.GetInstance().WritingStyleKey == StringCache.Get(1849985988) + d.Id)
+                            AppSettings.GetInstance().WritingStyleKey = builtInStyles?.FirstOrDefault()?.Key ?? "ghost";
                         await BackendClient.aoh().cwz();
                         RenderCustomStyles();
                     }
                     else
-                        System.Windows.MessageBox.Show("删除失败", ResourceStrings.yu(1849998025), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                        System.Windows.MessageBox.Show("删除失败", StringCache.Get(1849998025), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                 };
 
                 btnPanel.Children.Add(btnEdit);
@@ -299,17 +299,17 @@ namespace App.Login
 
         private void OnBuiltInCardClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            if (string.IsNullOrEmpty(AppSettings.amr().AuthToken)) return;
+            if (string.IsNullOrEmpty(AppSettings.GetInstance().AuthToken)) return;
             if (sender is System.Windows.FrameworkElement fe && fe.Tag is string key)
             {
-                AppSettings.amr().WritingStyleKey = key;
+                AppSettings.GetInstance().WritingStyleKey = key;
                 UpdateSelection();
             }
         }
 
         private void OnCustomCardClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            if (string.IsNullOrEmpty(AppSettings.amr().AuthToken)) return;
+            if (string.IsNullOrEmpty(AppSettings.GetInstance().AuthToken)) return;
             var src = e.OriginalSource as System.Windows.FrameworkElement;
             var fe = src;
             while (fe is not null)
@@ -320,16 +320,16 @@ namespace App.Login
 
             if (sender is System.Windows.FrameworkElement el && el.Tag is string key)
             {
-                AppSettings.amr().WritingStyleKey = key;
+                AppSettings.GetInstance().WritingStyleKey = key;
                 UpdateSelection();
             }
         }
 
         private void UpdateSelection()
         {
-            string saved = AppSettings.amr().WritingStyleKey;
+            string saved = AppSettings.GetInstance().WritingStyleKey;
             var active = new System.Windows.Media.SolidColorBrush(
-                (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(ResourceStrings.yu(1849997439)));
+                (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(StringCache.Get(1849997439)));
             var inactive = System.Windows.Media.Brushes.Transparent;
 
             foreach (var child in builtInStylesPanel.Children)
@@ -354,7 +354,7 @@ namespace App.Login
         {
             if (!BackendClient.aoh().cwy())
             {
-                System.Windows.MessageBox.Show(ResourceStrings.yu(1849997889), ResourceStrings.yu(1849997898), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                System.Windows.MessageBox.Show(StringCache.Get(1849997889), StringCache.Get(1849997898), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 return;
             }
 
@@ -369,11 +369,11 @@ namespace App.Login
             {
                 await BackendClient.aoh().cwz();
                 RenderCustomStyles();
-                AppSettings.amr().WritingStyleKey = string.Concat(ResourceStrings.yu(1849985988), item.Id);
+                AppSettings.GetInstance().WritingStyleKey = string.Concat(StringCache.Get(1849985988), item.Id);
                 UpdateSelection();
             }
             else
-                System.Windows.MessageBox.Show(ResourceStrings.yu(1849997824), ResourceStrings.yu(1849998025), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                System.Windows.MessageBox.Show(StringCache.Get(1849997824), StringCache.Get(1849998025), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
         }
 
         private void OnOpenOptionsClick(object sender, System.Windows.RoutedEventArgs e)
@@ -386,7 +386,7 @@ namespace App.Login
         {
             var win = new System.Windows.Window
             {
-                Title = name is not null ? ResourceStrings.yu(1849996493) : ResourceStrings.yu(1849996512),
+                Title = name is not null ? StringCache.Get(1849996493) : StringCache.Get(1849996512),
                 Width = 460,
                 Height = 380,
                 WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner,
@@ -397,7 +397,7 @@ namespace App.Login
             var panel = new System.Windows.Controls.StackPanel { Margin = new System.Windows.Thickness(20) };
             panel.Children.Add(new System.Windows.Controls.TextBlock
             {
-                Text = ResourceStrings.yu(1849996502),
+                Text = StringCache.Get(1849996502),
                 FontSize = 12,
                 FontWeight = System.Windows.FontWeights.Medium,
                 Margin = new System.Windows.Thickness(0, 0, 0, 4),
@@ -412,7 +412,7 @@ namespace App.Login
 
             panel.Children.Add(new System.Windows.Controls.TextBlock
             {
-                Text = ResourceStrings.yu(1849996461),
+                Text = StringCache.Get(1849996461),
                 FontSize = 12,
                 FontWeight = System.Windows.FontWeights.Medium,
                 Margin = new System.Windows.Thickness(0, 12, 0, 4),
@@ -437,13 +437,13 @@ namespace App.Login
             };
             var cancelBtn = new System.Windows.Controls.Button
             {
-                Content = ResourceStrings.yu(1849996472),
+                Content = StringCache.Get(1849996472),
                 Padding = new System.Windows.Thickness(20, 6, 20, 6),
                 Margin = new System.Windows.Thickness(0, 0, 8, 0),
             };
             var okBtn = new System.Windows.Controls.Button
             {
-                Content = ResourceStrings.yu(1849996431),
+                Content = StringCache.Get(1849996431),
                 Padding = new System.Windows.Thickness(20, 6, 20, 6),
             };
             cancelBtn.Click += (_, _) => win.Close();

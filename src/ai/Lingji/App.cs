@@ -21,12 +21,12 @@ namespace App.Login
 
         protected override void OnStartup(System.Windows.StartupEventArgs e)
         {
-            singleInstanceMutex = new Mutex(true, StringCache.yu(1849987237), out bool createdNew);
+            singleInstanceMutex = new Mutex(true, StringCache.Get(1849987237), out bool createdNew);
             if (!createdNew)
             {
                 singleInstanceMutex.Dispose();
                 singleInstanceMutex = null;
-                System.Windows.MessageBox.Show(StringCache.yu(1849987209), StringCache.yu(1849987180), MessageBoxButton.OK, MessageBoxImage.Information);
+                System.Windows.MessageBox.Show(StringCache.Get(1849987209), StringCache.Get(1849987180), MessageBoxButton.OK, MessageBoxImage.Information);
                 Shutdown();
                 return;
             }
@@ -47,11 +47,11 @@ namespace App.Login
             SpeechRecognizer.alo().cwm();
             AppState.aic();
             UsageStatistics.bdg();
-            HotkeyManager.aeh().aeh(AppSettings.amr().ActivateHotkey, AppSettings.amr().TranslateHotkey);
-            AppHost.Instance2.bhv(() => CheckForUpdatesAsync());
+            HotkeyManager.aeh().aeh(AppSettings.GetInstance().ActivateHotkey, AppSettings.GetInstance().TranslateHotkey);
+            AppHost.Instance2.SubscribeSettingsChanged(() => CheckForUpdatesAsync());
             overlayWindow = new OverlayWindow();
             CreateTrayIcon();
-            if (!AppSettings.amr().HideOnStartup)
+            if (!AppSettings.GetInstance().HideOnStartup)
             {
                 ShowMainWindow(null);
             }
@@ -62,15 +62,15 @@ namespace App.Login
         {
             trayIcon = new System.Windows.Forms.NotifyIcon
             {
-                Icon = new System.Drawing.Icon(GetResourceStream(new Uri(StringCache.yu(1849987199))).Stream),
-                Text = StringCache.yu(1849987180),
+                Icon = new System.Drawing.Icon(GetResourceStream(new Uri(StringCache.Get(1849987199))).Stream),
+                Text = StringCache.Get(1849987180),
                 Visible = true
             };
             var contextMenu = new System.Windows.Forms.ContextMenuStrip();
-            _ = contextMenu.Items.Add(StringCache.yu(1849987155), null, OnOpenClicked);
-            _ = contextMenu.Items.Add(StringCache.yu(1849987134), null, OnSettingsClicked);
+            _ = contextMenu.Items.Add(StringCache.Get(1849987155), null, OnOpenClicked);
+            _ = contextMenu.Items.Add(StringCache.Get(1849987134), null, OnSettingsClicked);
             _ = contextMenu.Items.Add(new System.Windows.Forms.ToolStripSeparator());
-            _ = contextMenu.Items.Add(StringCache.yu(1849987125), null, OnExitClicked);
+            _ = contextMenu.Items.Add(StringCache.Get(1849987125), null, OnExitClicked);
             trayIcon.ContextMenuStrip = contextMenu;
             trayIcon.MouseClick += OnTrayIconMouseClick;
         }
@@ -87,7 +87,7 @@ namespace App.Login
             mainWindow.Topmost = true;
             mainWindow.Topmost = false;
             mainWindow.Focus();
-            if (page == StringCache.yu(1849987080))
+            if (page == StringCache.Get(1849987080))
             {
                 mainWindow.NavigateToSettings();
             }
@@ -130,17 +130,17 @@ namespace App.Login
         private static bool IsSpeechModelAvailable()
         {
             {
-                string local = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), StringCache.yu(1849987099), StringCache.yu(1849988073), StringCache.yu(1849988090));
+                string local = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), StringCache.Get(1849987099), StringCache.Get(1849988073), StringCache.Get(1849988090));
                 if (System.IO.Directory.Exists(local))
                 {
                     foreach (var d in System.IO.Directory.GetDirectories(local))
                     {
-                        if (System.IO.File.Exists(System.IO.Path.Combine(d, StringCache.yu(1849988080))) || System.IO.File.Exists(System.IO.Path.Combine(d, StringCache.yu(1849988058))))
+                        if (System.IO.File.Exists(System.IO.Path.Combine(d, StringCache.Get(1849988080))) || System.IO.File.Exists(System.IO.Path.Combine(d, StringCache.Get(1849988058))))
                         {
                             return true;
                         }
                     }
-                    if (System.IO.File.Exists(System.IO.Path.Combine(local, StringCache.yu(1849988080))) || System.IO.File.Exists(System.IO.Path.Combine(local, StringCache.yu(1849988058))))
+                    if (System.IO.File.Exists(System.IO.Path.Combine(local, StringCache.Get(1849988080))) || System.IO.File.Exists(System.IO.Path.Combine(local, StringCache.Get(1849988058))))
                     {
                         return true;
                     }
@@ -151,9 +151,9 @@ namespace App.Login
                 string app = System.AppDomain.CurrentDomain.BaseDirectory;
                 foreach (var r in new[]
                 {
-                    System.IO.Path.Combine(app, StringCache.yu(1849988011), StringCache.yu(1849988073), StringCache.yu(1849988090)),
-                    System.IO.Path.Combine(app, StringCache.yu(1849988073), StringCache.yu(1849988090)),
-                    System.IO.Path.Combine(app, StringCache.yu(1849988027)),
+                    System.IO.Path.Combine(app, StringCache.Get(1849988011), StringCache.Get(1849988073), StringCache.Get(1849988090)),
+                    System.IO.Path.Combine(app, StringCache.Get(1849988073), StringCache.Get(1849988090)),
+                    System.IO.Path.Combine(app, StringCache.Get(1849988027)),
                     app
                 })
                 {
@@ -161,12 +161,12 @@ namespace App.Login
                     {
                         foreach (var d in System.IO.Directory.GetDirectories(r))
                         {
-                            if (System.IO.File.Exists(System.IO.Path.Combine(d, StringCache.yu(1849988080))) || System.IO.File.Exists(System.IO.Path.Combine(d, StringCache.yu(1849988058))))
+                            if (System.IO.File.Exists(System.IO.Path.Combine(d, StringCache.Get(1849988080))) || System.IO.File.Exists(System.IO.Path.Combine(d, StringCache.Get(1849988058))))
                             {
                                 return true;
                             }
                         }
-                        if (System.IO.File.Exists(System.IO.Path.Combine(r, StringCache.yu(1849988080))) || System.IO.File.Exists(System.IO.Path.Combine(r, StringCache.yu(1849988058))))
+                        if (System.IO.File.Exists(System.IO.Path.Combine(r, StringCache.Get(1849988080))) || System.IO.File.Exists(System.IO.Path.Combine(r, StringCache.Get(1849988058))))
                         {
                             return true;
                         }
@@ -175,12 +175,12 @@ namespace App.Login
             }
 
             {
-                var s = AppSettings.amr();
+                var s = AppSettings.GetInstance();
                 if (!string.IsNullOrWhiteSpace(s.AsrModelPath))
                 {
                     if (System.IO.Directory.Exists(s.AsrModelPath))
                     {
-                        if (System.IO.File.Exists(System.IO.Path.Combine(s.AsrModelPath, StringCache.yu(1849988080))) || System.IO.File.Exists(System.IO.Path.Combine(s.AsrModelPath, StringCache.yu(1849988058))))
+                        if (System.IO.File.Exists(System.IO.Path.Combine(s.AsrModelPath, StringCache.Get(1849988080))) || System.IO.File.Exists(System.IO.Path.Combine(s.AsrModelPath, StringCache.Get(1849988058))))
                         {
                             return true;
                         }
@@ -226,7 +226,7 @@ namespace App.Login
 
         private void OnSettingsClicked(object? sender, EventArgs e)
         {
-            ShowMainWindow(StringCache.yu(1849987080));
+            ShowMainWindow(StringCache.Get(1849987080));
         }
 
         private void OnExitClicked(object? sender, EventArgs e)
@@ -251,7 +251,7 @@ namespace App.Login
                 return;
             }
             contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri(StringCache.yu(1849987980), System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri(StringCache.Get(1849987980), System.UriKind.Relative);
             LoadComponent(this, resourceLocater);
         }
 

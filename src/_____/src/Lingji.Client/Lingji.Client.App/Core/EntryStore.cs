@@ -5,9 +5,9 @@ using System.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
-public sealed class EntryStore : INotifyPropertyChanged
+public sealed partial class EntryStore : INotifyPropertyChanged
 {
-    private static readonly Lazy<EntryStore> _instance = new(() => new EntryStore());
+    private static readonly Lazy<EntryStore> _instance = new(Load);
     private static readonly string _dataFolder = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
         StringCache.Get(1849987609));

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 
 public sealed partial class HistoryViewModel : ViewModelBase
@@ -34,5 +36,14 @@ public sealed partial class HistoryViewModel : ViewModelBase
 
             return History.Where(MatchesSearch);
         }
+    }
+
+    private bool MatchesSearch(HistoryItem item) =>
+        item.SourceText.Contains(SearchText, StringComparison.OrdinalIgnoreCase)
+        || item.FinalText.Contains(SearchText, StringComparison.OrdinalIgnoreCase);
+
+    private void OnHistoryChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    {
+        OnPropertyChanged(StringCache.Get(1849983841));
     }
 }
