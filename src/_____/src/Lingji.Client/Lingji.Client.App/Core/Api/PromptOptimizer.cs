@@ -5,7 +5,7 @@ using System.Text.Json.Serialization;
 using System.Security.Cryptography;
 using System.Net.Http;
 
-public sealed class PromptOptimizer
+public sealed partial class PromptOptimizer
 {
     private static readonly Lazy<PromptOptimizer> _instance = new(() => new PromptOptimizer());
     private static readonly HttpClient _httpClient = new();

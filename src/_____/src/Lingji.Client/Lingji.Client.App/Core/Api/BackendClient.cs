@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using System.Threading.Tasks;
+
+/// <summary>
+/// 自定义写作风格
+/// </summary>
+public sealed class CustomWritingStyle
+{
+    public string Id { get; set; } = string.Empty;
+
+    /// <summary>
+    /// 风格名称
+    /// </summary>
+    [JsonPropertyName("name")]
+    public string cud { get; set; } = string.Empty;
+
+    /// <summary>
+    /// 风格说明（提示词）
+    /// </summary>
+    [JsonPropertyName("prompt")]
+    public string cue { get; set; } = string.Empty;
+}
+
+/// <summary>
+/// 当前用户的自定义写作风格
+/// </summary>
+public sealed class BackendClient
+{
+    private const string CustomStylesPath = "/api/v1/writing-styles/custom";
+    private static readonly BackendClient _instance = new();
+    private List<CustomWritingStyle> _styles = new();
+
+    /// <summary>
+    /// 单例
+    /// </summary>
+    public static BackendClient aoh() => _instance;
+
+    /// <summary>
+    /// 重新载入自定义风格
+    /// </summary>
+    public async Task cwz()
+    {
+        var (styles, _) = await ApiClient.avh().SendAsync<List<CustomWritingStyle>>(HttpMethod.Get, CustomStylesPath);
+        _styles = styles ?? new List<CustomWritingStyle>();
+    }
+
+    /// <summary>
+    /// 已载入的自定义风格
+    /// </summary>
+    public List<CustomWritingStyle> cww() => _styles;
+
+    /// <summary>
+    /// 按编号查找已载入的风格
+    /// </summary>
+    public CustomWritingStyle? aoh(string id) => _styles.FirstOrDefault(s => s.Id == id);
+
+    /// <summary>
+    /// 新建风格，失败时为 null
+    /// </summary>
+    public async Task<CustomWritingStyle?> aoh(string name, string prompt) =>
+        (await ApiClient.avh().SendAsync<CustomWritingStyle>(HttpMethod.Post, CustomStylesPath, new { name, prompt })).Value;
+
+    /// <summary>
+    /// 修改风格
+    /// </summary>
+    public async Task<bool> aoh(string id, string name, string prompt) =>
+        (await ApiClient.avh().SendAsync<CustomWritingStyle>(HttpMethod.Put, CustomStylesPath + "/" + id, new { name, prompt })).Error is null;
+
+    /// <summary>
+    /// 删除风格
+    /// </summary>
+    public async Task<bool> cxa(string id) =>
+        (await ApiClient.avh().SendAsync<JsonElement>(HttpMethod.Delete, CustomStylesPath + "/" + id)).Error is null;
+
+    /// <summary>
+    /// 是否可以添加自定义风格（会员）
+    /// </summary>
+    public bool cwy() => AppSettings.GetInstance().IsVip;
+}
