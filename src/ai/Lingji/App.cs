@@ -44,7 +44,7 @@ namespace App.Login
                     return;
                 }
             }
-            SpeechRecognizer.alo().cwm();
+            SpeechRecognizer.GetInstance().cwm();
             AppState.aic();
             UsageStatistics.bdg();
             HotkeyManager.aeh().aeh(AppSettings.GetInstance().ActivateHotkey, AppSettings.GetInstance().TranslateHotkey);
@@ -119,7 +119,7 @@ namespace App.Login
         private void ExitApplication()
         {
             HotkeyManager.aeh().cvq();
-            SpeechRecognizer.alo().Dispose();
+            SpeechRecognizer.GetInstance().Dispose();
             trayIcon?.Dispose();
             overlayWindow?.Close();
             mainWindow?.ForceClose();
@@ -195,7 +195,7 @@ namespace App.Login
         protected override void OnExit(System.Windows.ExitEventArgs e)
         {
             HotkeyManager.aeh().cvq();
-            SpeechRecognizer.alo().Dispose();
+            SpeechRecognizer.GetInstance().Dispose();
             trayIcon?.Dispose();
             ReleaseSingleInstanceMutex();
             base.OnExit(e);

@@ -13,8 +13,13 @@ public sealed class AppSettings
     private static readonly Lazy<AppSettings> _instance = new(Load);
     private static readonly JsonSerializerOptions _jsonOptions = new() { WriteIndented = true };
 
+    /// <summary>
+    /// 默认的激活快捷键：右 Ctrl
+    /// </summary>
+    public static readonly KeyGesture DefaultActivateHotkey = new(163, default);
+
     private bool _loaded;
-    private KeyGesture _activateHotkey = new(163, default);
+    private KeyGesture _activateHotkey = DefaultActivateHotkey;
     private KeyGesture? _translateHotkey = new(160, default);
     private string _translateTargetLanguage = "en";
     private bool _launchAtLogin;
