@@ -18,7 +18,8 @@ public class OverlayTests
         Assert.Equal(OverlayState.OutputWarning, vm.DisplayMode);
         host.RaiseProcessingCompleted();
         Assert.Equal(OverlayState.Confirmed, vm.DisplayMode);
-        await Task.Delay(2000);
+        for (int i = 0; i < 50 && vm.DisplayMode != OverlayState.Hidden; i++)
+            await Task.Delay(100);
         Assert.Equal(OverlayState.Hidden, vm.DisplayMode);
 
         host.RaiseErrorOccurred();
