@@ -208,4 +208,10 @@ public sealed partial class DownloadWindow : FluentWindow
         if (File.Exists(targetPath)) File.Delete(targetPath);
         File.Move(partialPath, targetPath);
     }
+
+    private void UpdateProgress(double percent, double completedMb, double totalMb)
+    {
+        DownloadProgress.Value = percent;
+        StatusText.Text = $"正在下载：{completedMb:F1} MB / {totalMb:F1} MB";
+    }
 }

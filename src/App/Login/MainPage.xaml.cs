@@ -214,12 +214,38 @@ namespace App.Login
             public string? ResultText;
             public string? SourceText;
             public EventHandler? CompletedHandler;
+
+            /// <summary>
+            /// 显示原文与结果，几秒后回到模式面板
+            /// </summary>
+            public void Apply()
+            {
+                var page = PageOwner!;
+                page.InputTextBox.Text = SourceText;
+                page.OutputTextBox.Text = ResultText;
+                page.HideAllPanels();
+                page.TranslationPanel.Visibility = Visibility.Visible;
+                page.TranslationText.Text = ResultText;
+                page.statusTimer?.Stop();
+                page.statusTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(3) };
+                CompletedHandler = (_, _) => page.ShowModePanel();
+                page.statusTimer.Tick += CompletedHandler;
+                page.statusTimer.Start();
+            }
         }
 
         private sealed partial class ToggleUpdateState
         {
             public MainPage? PageOwner;
             public bool IsRecording;
+
+            /// <summary>
+            /// 记录这次录音是否翻译
+            /// </summary>
+            public void Apply()
+            {
+                PageOwner!.lastWasTranslation = IsRecording;
+            }
         }
     }
 }

@@ -107,6 +107,10 @@ namespace App.Login
                     {
                         Dispatcher.Invoke(() =>
                         {
+                            if (System.Windows.MessageBox.Show($"发现新版本 {latestVer}，是否下载？", StringCache.Get(1849987180), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                            {
+                                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(downloadUrl) { UseShellExecute = true });
+                            }
                         });
                     }
                 }
