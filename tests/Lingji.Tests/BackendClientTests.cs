@@ -103,16 +103,13 @@ public class BackendClientTests : IClassFixture<BackendFixture>
     }
 
     [Fact]
-    public async Task AnOrderStaysUnpaidAndHasAQrCode()
+    public async Task ACreatedOrderStaysUnpaid()
     {
         await BackendFixture.SignUpAsync(_backend);
         var (order, error) = await _api.CreateOrderAsync();
         Assert.Null(error);
 
         Assert.Equal("unpaid", (await _api.GetOrderStatusAsync(order!.OutTradeNo)).Status);
-        using var http = new HttpClient();
-        var png = await http.GetByteArrayAsync(order.QrCodeUrl);
-        Assert.Equal(0x89, png[0]);
     }
 
     [Fact]

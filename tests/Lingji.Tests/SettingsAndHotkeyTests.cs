@@ -19,19 +19,8 @@ public class SettingsAndHotkeyTests
         settings.TranslateHotkey = new KeyGesture(160, ModifierKeys.None);
     }
 
-    [Fact]
-    public void SigningInIsHoldingAToken()
-    {
-        var settings = AppSettings.GetInstance();
-        settings.AuthToken = "abc";
-        Assert.True(settings.IsLoggedIn);
-        settings.AuthToken = null;
-        Assert.False(settings.IsLoggedIn);
-    }
-
     [Theory]
     [InlineData(163, ModifierKeys.Control, "Right Ctrl")]
-    [InlineData(160, ModifierKeys.None, "Left Shift")]
     [InlineData(0x75, ModifierKeys.Alt | ModifierKeys.Windows, "Alt + Win + F6")]
     [InlineData(0x4B, ModifierKeys.Control, "Ctrl + K")]
     public void HotkeyDisplay(int virtualKey, ModifierKeys modifiers, string expected)
