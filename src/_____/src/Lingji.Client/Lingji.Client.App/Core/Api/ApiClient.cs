@@ -112,10 +112,7 @@ public sealed class ApiClient
     {
         try
         {
-            var settings = AppSettings.GetInstance();
-            using var request = new HttpRequestMessage(method, settings.BackendUrl.TrimEnd('/') + path);
-            if (settings.IsLoggedIn)
-                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", settings.AuthToken);
+            using var request = CreateRequest(method, path);
             if (body is not null)
                 request.Content = JsonContent.Create(body, body.GetType(), options: _jsonOptions);
 
@@ -130,6 +127,18 @@ public sealed class ApiClient
         {
             return (default, "无法连接服务器，请稍后重试");
         }
+    }
+
+    /// <summary>
+    /// 发往后端的请求：BackendUrl 加路径，登录后带上令牌
+    /// </summary>
+    internal static HttpRequestMessage CreateRequest(HttpMethod method, string path)
+    {
+        var settings = AppSettings.GetInstance();
+        var request = new HttpRequestMessage(method, settings.BackendUrl.TrimEnd('/') + path);
+        if (settings.IsLoggedIn)
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", settings.AuthToken);
+        return request;
     }
 
     private async Task<string?> SignInAsync(string path, object body)

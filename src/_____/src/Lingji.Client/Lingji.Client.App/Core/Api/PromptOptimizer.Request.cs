@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
 
@@ -37,11 +36,8 @@ public sealed partial class PromptOptimizer
 
         try
         {
-            using var message = new HttpRequestMessage(HttpMethod.Post, settings.BackendUrl.TrimEnd('/') + "/api/v1/optimize")
-            {
-                Content = JsonContent.Create(request, options: _jsonOptions),
-            };
-            message.Headers.Authorization = new AuthenticationHeaderValue("Bearer", settings.AuthToken);
+            using var message = ApiClient.CreateRequest(HttpMethod.Post, "/api/v1/optimize");
+            message.Content = JsonContent.Create(request, options: _jsonOptions);
             using var response = await _httpClient.SendAsync(message);
             if (response.StatusCode == HttpStatusCode.PaymentRequired)
             {
