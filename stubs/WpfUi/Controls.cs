@@ -97,6 +97,7 @@ namespace Wpf.Ui.Controls
     {
         private readonly ListBox _list = new() { Width = 160 };
         private readonly Frame _frame = new() { NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden };
+        private bool _navigating;
 
         public NavigationView()
         {
@@ -108,7 +109,8 @@ namespace Wpf.Ui.Controls
             _list.SelectionChanged += (_, _) =>
             {
                 SelectedItem = _list.SelectedItem;
-                SelectionChanged?.Invoke(this, new RoutedEventArgs());
+                if (!_navigating)
+                    SelectionChanged?.Invoke(this, new RoutedEventArgs());
             };
         }
 
@@ -125,9 +127,15 @@ namespace Wpf.Ui.Controls
         public object? SelectedItem { get; private set; }
 
         /// <summary>
-        /// 创建页面并显示
+        /// 选中目标页面对应的菜单项（没有则不选），创建页面并显示
         /// </summary>
-        public bool Navigate(Type pageType) => _frame.Navigate(Activator.CreateInstance(pageType));
+        public bool Navigate(Type pageType)
+        {
+            _navigating = true;
+            _list.SelectedItem = _list.Items.OfType<NavigationViewItem>().FirstOrDefault(item => item.TargetPageType == pageType);
+            _navigating = false;
+            return _frame.Navigate(Activator.CreateInstance(pageType));
+        }
 
         protected override void OnInitialized(EventArgs e)
         {

@@ -69,4 +69,14 @@ public class HotkeyTests
         _hotkeys.ProcessKey(160, false);
         Assert.Equal(1, _translated);
     });
+
+    [Fact]
+    public void SettingANewHotkeyDropsThePendingModifierTap() => Count(() =>
+    {
+        _hotkeys.ProcessKey(165, true);
+        try { _hotkeys.aeh(new KeyGesture(165, ModifierKeys.None), null); }
+        catch (DllNotFoundException) { } // 这里没有 user32.dll，键盘钩子装不上
+        _hotkeys.ProcessKey(165, false);
+        Assert.Equal(0, _activated);
+    });
 }

@@ -63,6 +63,10 @@ public sealed partial class MainWindow : Wpf.Ui.Controls.FluentWindow
 	private void NavigateToDefault(object sender, RoutedEventArgs e)
 	{
 		SystemThemeWatcher.Watch(this, WindowBackdropType.Mica, true);
+		if (MainNavigation.SelectedItem != null)
+		{
+			return;
+		}
 		if (!AppSettings.GetInstance().IsLoggedIn)
 		{
 			MainNavigation.Navigate(typeof(LoginPage));

@@ -45,10 +45,11 @@ public sealed class HotkeyManager
     public static HotkeyManager aeh() => _instance;
 
     /// <summary>
-    /// 设置快捷键，并在尚未安装时安装键盘钩子
+    /// 设置快捷键（丢掉按下新快捷键时留下的修饰键），并在尚未安装时安装键盘钩子
     /// </summary>
     public void aeh(KeyGesture activate, KeyGesture? translate)
     {
+        _pendingModifier = 0;
         ActivateGesture = activate;
         TranslateGesture = translate;
         if (_hook == IntPtr.Zero)

@@ -19,7 +19,7 @@ public sealed class SpeechRecognizer : IDisposable
     public static SpeechRecognizer GetInstance() => _instance;
 
     /// <summary>
-    /// 从第一个含有模型文件的文件夹载入模型，返回是否就绪
+    /// 在模型文件夹中逐个找到三个模型文件并载入，返回是否就绪
     /// </summary>
     public bool cwm()
     {
@@ -27,14 +27,16 @@ public sealed class SpeechRecognizer : IDisposable
         {
             _recognizer?.Dispose();
             _recognizer = null;
-            var folder = ModelFolders().FirstOrDefault(HasModelFiles);
-            if (folder is null)
+            var encoder = FindModelFile(EncoderFile);
+            var decoder = FindModelFile(DecoderFile);
+            var tokens = FindModelFile(TokensFile);
+            if (encoder is null || decoder is null || tokens is null)
                 return false;
 
             var config = new OfflineRecognizerConfig();
-            config.ModelConfig.Whisper.Encoder = Path.Combine(folder, EncoderFile);
-            config.ModelConfig.Whisper.Decoder = Path.Combine(folder, DecoderFile);
-            config.ModelConfig.Tokens = Path.Combine(folder, TokensFile);
+            config.ModelConfig.Whisper.Encoder = encoder;
+            config.ModelConfig.Whisper.Decoder = decoder;
+            config.ModelConfig.Tokens = tokens;
             config.ModelConfig.NumThreads = 2;
             try
             {
@@ -76,11 +78,11 @@ public sealed class SpeechRecognizer : IDisposable
         }
     }
 
-    private static bool HasModelFiles(string folder) =>
-        File.Exists(Path.Combine(folder, EncoderFile)) && File.Exists(Path.Combine(folder, DecoderFile)) && File.Exists(Path.Combine(folder, TokensFile));
+    private static string? FindModelFile(string name) =>
+        ModelFolders().Select(folder => Path.Combine(folder, name)).FirstOrDefault(File.Exists);
 
     /// <summary>
-    /// 设置中的模型文件夹、下载目录及其子文件夹、程序目录下的模型文件夹
+    /// 设置中的模型文件夹、下载目录及其子文件夹、程序目录下的模型文件夹及程序目录本身
     /// </summary>
     private static IEnumerable<string> ModelFolders()
     {
@@ -95,6 +97,7 @@ public sealed class SpeechRecognizer : IDisposable
             Path.Combine(app, "Assets", "Models", "Whisper"),
             Path.Combine(app, "Models", "Whisper"),
             Path.Combine(app, "Resources"),
+            app,
         })
         {
             if (!Directory.Exists(root))
