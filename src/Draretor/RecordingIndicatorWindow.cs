@@ -108,7 +108,7 @@ namespace App.Login
                 return;
             }
 
-            if (!IsVisible)
+            if (!IsVisible || _isClosing)
             {
                 RunReveal();
             }

@@ -27,7 +27,9 @@ public sealed partial class PageBrowser : Page
         if (window == null) return;
         var chrome = 32;
         ContentGrid.MaxHeight = Math.Max(200, window.ActualHeight - chrome);
-        window.SizeChanged += (_, args) => ContentGrid.MaxHeight = Math.Max(200, args.NewSize.Height - chrome);
+        SizeChangedEventHandler onWindowSizeChanged = (_, args) => ContentGrid.MaxHeight = Math.Max(200, args.NewSize.Height - chrome);
+        window.SizeChanged += onWindowSizeChanged;
+        Unloaded += (_, _) => window.SizeChanged -= onWindowSizeChanged;
     }
 
     private void RefreshList()

@@ -32,6 +32,7 @@ namespace App.Login
 
             ContentScroller.MaxHeight = Math.Max(200, window.ActualHeight - 32);
             window.SizeChanged += Window_SizeChanged;
+            Unloaded += (_, _) => window.SizeChanged -= Window_SizeChanged;
         }
 
         private void Window_SizeChanged(object sender, SizeChangedEventArgs e)

@@ -125,7 +125,7 @@ namespace App.Login
             ActivateHotkeyText.Text = activateHotkey;
             TranslateHotkeyText.Text = translateHotkey;
             ActivateHotkeyHint.Text = activateHotkey;
-            TranslateHotkeyHint.Text = activateHotkey;
+            TranslateHotkeyHint.Text = translateHotkey;
             TargetLanguageText.Text = StringCache.Get(1849997274) + AppSettings.GetInstance().TranslateTargetLanguage;
         }
 

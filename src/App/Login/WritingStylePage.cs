@@ -41,6 +41,7 @@ namespace App.Login
             {
                 ApplyMaxHeight(win.ActualHeight);
                 win.SizeChanged += OnWindowSizeChanged;
+                Unloaded += (_, _) => win.SizeChanged -= OnWindowSizeChanged;
             }
             await FetchStylesAsync();
             await EnsureSelectedStyleAsync();
@@ -77,6 +78,7 @@ namespace App.Login
             if (loadingPanel.Children[0] is Wpf.Ui.Controls.ProgressRing spinner)
                 spinner.Visibility = System.Windows.Visibility.Visible;
 
+            bool loaded = false;
             try
             {
                 var baseUrl = AppSettings.GetInstance().BackendUrl.TrimEnd('/');
@@ -93,9 +95,12 @@ namespace App.Login
                         { PropertyNamingPolicy = System.Text.Json.JsonNamingPolicy.SnakeCaseLower };
                     builtInStyles = System.Text.Json.JsonSerializer.Deserialize<List<WritingStyleItem>>(json, options);
                     RenderBuiltInStyles();
+                    loaded = true;
                 }
             }
             catch { }
+            if (!loaded)
+                System.Windows.MessageBox.Show("写作风格加载失败，请稍后重试", StringCache.Get(1849998025), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
             contentGrid.Visibility = System.Windows.Visibility.Visible;
             loadingPanel.Visibility = System.Windows.Visibility.Collapsed;
             quotaBanner.Visibility = AppSettings.GetInstance().IsQuotaExhausted ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
@@ -109,14 +114,14 @@ namespace App.Login
             var token = AppSettings.GetInstance().AuthToken;
             if (string.IsNullOrEmpty(token)) return;
 
-            await BackendClient.aoh().cwz();
+            bool reloaded = await BackendClient.aoh().cwz();
 
             string saved = AppSettings.GetInstance().WritingStyleKey;
             if (saved.StartsWith(StringCache.Get(1849985988)))
             {
                 string id = saved[7..];
                 var item = BackendClient.aoh().aoh(id);
-                if (item is null)
+                if (item is null && reloaded)
                     AppSettings.GetInstance().WritingStyleKey = builtInStyles?.FirstOrDefault()?.Key ?? "ghost";
             }
 

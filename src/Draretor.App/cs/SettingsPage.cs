@@ -48,10 +48,12 @@ namespace App.Login
 				return;
 			}
 			this.UpdateMaxHeight(window.ActualHeight);
-			window.SizeChanged += delegate(object _, SizeChangedEventArgs args)
+			SizeChangedEventHandler onWindowSizeChanged = delegate(object _, SizeChangedEventArgs args)
 			{
 				this.UpdateMaxHeight(args.NewSize.Height);
 			};
+			window.SizeChanged += onWindowSizeChanged;
+			this.Unloaded += delegate { window.SizeChanged -= onWindowSizeChanged; };
 		}
 
 		private void UpdateMaxHeight(double windowHeight)

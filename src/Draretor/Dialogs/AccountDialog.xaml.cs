@@ -30,7 +30,9 @@ namespace App.Login
                 }
 
                 UpdateDialogHeight(window.ActualHeight);
-                window.SizeChanged += (_, e) => UpdateDialogHeight(e.NewSize.Height);
+                SizeChangedEventHandler onWindowSizeChanged = (_, e) => UpdateDialogHeight(e.NewSize.Height);
+                window.SizeChanged += onWindowSizeChanged;
+                Unloaded += (_, _) => window.SizeChanged -= onWindowSizeChanged;
                 RefreshLoginState();
             };
         }

@@ -122,6 +122,7 @@ public sealed partial class AccountViewModel
     /// </summary>
     public async Task BuyVipAsync()
     {
+        CancelPayment();
         PaymentError = null;
         var (order, error) = await _api.CreateOrderAsync();
         if (order is null)
@@ -134,12 +135,14 @@ public sealed partial class AccountViewModel
         QrCodeUrl = order.QrCodeUrl;
         PaymentStatusText = "请使用手机扫码支付";
         IsPaymentDialogOpen = true;
+        _paymentCts?.Dispose();
         _paymentCts = new CancellationTokenSource(TimeSpan.FromMinutes(10));
+        var cancellation = _paymentCts.Token;
         try
         {
             while (true)
             {
-                await Task.Delay(TimeSpan.FromSeconds(3), _paymentCts.Token);
+                await Task.Delay(TimeSpan.FromSeconds(3), cancellation);
                 var (status, statusError) = await _api.GetOrderStatusAsync(order.OutTradeNo);
                 PaymentError = statusError;
                 if (status == "paid")

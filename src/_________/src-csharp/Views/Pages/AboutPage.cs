@@ -29,6 +29,7 @@ public sealed partial class AboutPage : Page
 
         UpdateMaxHeight(window.ActualHeight);
         window.SizeChanged += OnWindowSizeChanged;
+        Unloaded += (_, _) => window.SizeChanged -= OnWindowSizeChanged;
     }
 
     private void UpdateMaxHeight(double windowHeight)

@@ -45,7 +45,7 @@ public sealed partial class AppState : IDisposable
         var samples = _recording.Stop();
         SetRecording(false);
         host.RaiseRecordingStopped();
-        _ = ProcessAsync(samples, _isTranslating);
+        _ = ProcessAsync(samples, _isTranslating).ContinueWith(_ => host.RaiseErrorOccurred(), TaskContinuationOptions.OnlyOnFaulted);
     }
 
     private void OnTranslateTapped()

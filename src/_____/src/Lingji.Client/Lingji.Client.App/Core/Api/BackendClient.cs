@@ -40,12 +40,14 @@ public sealed class BackendClient
     public static BackendClient aoh() => _instance;
 
     /// <summary>
-    /// 重新载入自定义风格
+    /// 重新载入自定义风格；失败时保留已载入的风格并返回 false
     /// </summary>
-    public async Task cwz()
+    public async Task<bool> cwz()
     {
-        var (styles, _) = await ApiClient.avh().SendAsync<List<CustomWritingStyle>>(HttpMethod.Get, CustomStylesPath);
-        _styles = styles ?? new List<CustomWritingStyle>();
+        var (styles, error) = await ApiClient.avh().SendAsync<List<CustomWritingStyle>>(HttpMethod.Get, CustomStylesPath);
+        if (error is null)
+            _styles = styles ?? new List<CustomWritingStyle>();
+        return error is null;
     }
 
     /// <summary>
