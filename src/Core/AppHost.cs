@@ -5,7 +5,7 @@ using System;
 /// </summary>
 public sealed class AppHost
 {
-    public static AppHost Instance2 { get; } = new();
+    public static AppHost Instance { get; } = new();
 
     private event Action? RecordingStarted;
     private event Action<bool>? TranslateModeChanged;

@@ -15,7 +15,7 @@ public sealed partial class AppState : IDisposable
     {
         _recording = recording;
         _typeText = typeText;
-        var hotkeys = HotkeyManager.aeh();
+        var hotkeys = HotkeyManager.GetInstance();
         hotkeys.ActivateTapped += OnActivateTapped;
         hotkeys.TranslateTapped += OnTranslateTapped;
         hotkeys.CancelPressed += OnCancelPressed;
@@ -23,7 +23,7 @@ public sealed partial class AppState : IDisposable
 
     public void Dispose()
     {
-        var hotkeys = HotkeyManager.aeh();
+        var hotkeys = HotkeyManager.GetInstance();
         hotkeys.ActivateTapped -= OnActivateTapped;
         hotkeys.TranslateTapped -= OnTranslateTapped;
         hotkeys.CancelPressed -= OnCancelPressed;
@@ -31,7 +31,7 @@ public sealed partial class AppState : IDisposable
 
     private void OnActivateTapped()
     {
-        var host = AppHost.Instance2;
+        var host = AppHost.Instance;
         if (!_isRecording)
         {
             host.RaiseRecordingStarted();
@@ -51,20 +51,20 @@ public sealed partial class AppState : IDisposable
     private void OnTranslateTapped()
     {
         _isTranslating = !_isTranslating;
-        AppHost.Instance2.RaiseTranslateModeChanged(_isTranslating);
+        AppHost.Instance.RaiseTranslateModeChanged(_isTranslating);
     }
 
     private void OnCancelPressed()
     {
         _recording.Stop();
         SetRecording(false);
-        AppHost.Instance2.RaiseRecordingCancelled();
+        AppHost.Instance.RaiseRecordingCancelled();
     }
 
     private void SetRecording(bool isRecording)
     {
         _isRecording = isRecording;
-        HotkeyManager.aeh().IsRecording = isRecording;
+        HotkeyManager.GetInstance().IsRecording = isRecording;
     }
 
     /// <summary>
@@ -72,7 +72,7 @@ public sealed partial class AppState : IDisposable
     /// </summary>
     private async Task ProcessAsync(float[] samples, bool translate)
     {
-        var host = AppHost.Instance2;
+        var host = AppHost.Instance;
         var settings = AppSettings.GetInstance();
         string source = await Task.Run(() => SpeechRecognizer.GetInstance().Recognize(samples));
         if (source.Length == 0 || (translate && !settings.IsLoggedIn))

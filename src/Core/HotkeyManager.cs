@@ -42,12 +42,12 @@ public sealed class HotkeyManager
     /// <summary>
     /// 单例
     /// </summary>
-    public static HotkeyManager aeh() => _instance;
+    public static HotkeyManager GetInstance() => _instance;
 
     /// <summary>
     /// 设置快捷键（丢掉按下新快捷键时留下的修饰键），并在尚未安装时安装键盘钩子
     /// </summary>
-    public void aeh(KeyGesture activate, KeyGesture? translate)
+    public void SetHotkeys(KeyGesture activate, KeyGesture? translate)
     {
         _pendingModifier = 0;
         ActivateGesture = activate;
@@ -59,7 +59,7 @@ public sealed class HotkeyManager
     /// <summary>
     /// 卸载键盘钩子
     /// </summary>
-    public void cvq()
+    public void Unhook()
     {
         if (_hook == IntPtr.Zero)
             return;

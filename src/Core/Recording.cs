@@ -55,6 +55,6 @@ public sealed class Recording
                 level = Math.Max(level, Math.Abs(sample));
             }
         }
-        AppHost.Instance2.RaiseAudioLevelChanged(level);
+        AppHost.Instance.RaiseAudioLevelChanged(level);
     }
 }

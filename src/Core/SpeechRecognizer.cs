@@ -21,7 +21,7 @@ public sealed class SpeechRecognizer : IDisposable
     /// <summary>
     /// 在模型文件夹中逐个找到三个模型文件并载入，返回是否就绪
     /// </summary>
-    public bool cwm()
+    public bool LoadModel()
     {
         lock (_lock)
         {
@@ -59,7 +59,7 @@ public sealed class SpeechRecognizer : IDisposable
     {
         lock (_lock)
         {
-            if (_recognizer is null && !cwm())
+            if (_recognizer is null && !LoadModel())
                 return string.Empty;
 
             using var stream = _recognizer!.CreateStream();

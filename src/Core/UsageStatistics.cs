@@ -36,7 +36,7 @@ public sealed class UsageStatistics : INotifyPropertyChanged
     /// <summary>
     /// 启动时从文件载入历史记录
     /// </summary>
-    public static void bdg()
+    public static void Load()
     {
         List<HistoryItem>? items = null;
         try

@@ -26,7 +26,7 @@ public sealed class MainViewModel : ViewModelBase
     private static void ApplyHotkeys()
     {
         var settings = AppSettings.GetInstance();
-        HotkeyManager.aeh().aeh(settings.ActivateHotkey, settings.TranslateHotkey);
-        AppHost.Instance2.RaiseSettingsChanged();
+        HotkeyManager.GetInstance().SetHotkeys(settings.ActivateHotkey, settings.TranslateHotkey);
+        AppHost.Instance.RaiseSettingsChanged();
     }
 }

@@ -18,7 +18,7 @@ public sealed partial class OverlayViewModel : ViewModelBase
 
     public OverlayViewModel()
     {
-        var host = AppHost.Instance2;
+        var host = AppHost.Instance;
         host.SubscribeRecordingStarted(new Action(OnRecordingStarted));
         host.SubscribeTranslateModeChanged(new Action<bool>(OnTranslateModeChanged));
         host.SubscribeRecordingStopped(new Action(OnRecordingStopped));

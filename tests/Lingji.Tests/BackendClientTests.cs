@@ -4,7 +4,7 @@ using System.Net.Http.Json;
 public class BackendClientTests : IClassFixture<BackendFixture>
 {
     private readonly BackendFixture _backend;
-    private readonly ApiClient _api = ApiClient.avh();
+    private readonly ApiClient _api = ApiClient.GetInstance();
 
     public BackendClientTests(BackendFixture backend)
     {
@@ -51,7 +51,7 @@ public class BackendClientTests : IClassFixture<BackendFixture>
     [Fact]
     public async Task UpdateCheckGivesTheLatestVersion()
     {
-        var (version, url) = await _api.cyg();
+        var (version, url) = await _api.CheckForUpdateAsync();
         Assert.Equal("1.2.0", version);
         Assert.StartsWith("http", url);
     }
@@ -60,27 +60,27 @@ public class BackendClientTests : IClassFixture<BackendFixture>
     public async Task CustomStylesNeedVipThenAreCreatedEditedAndDeleted()
     {
         await BackendFixture.SignUpAsync(_backend);
-        var styles = BackendClient.aoh();
+        var styles = BackendClient.GetInstance();
         Assert.False(styles.cwy());
-        Assert.Null(await styles.aoh("会议纪要", "整理成要点"));
+        Assert.Null(await styles.CreateStyleAsync("会议纪要", "整理成要点"));
 
         var (order, _) = await _api.CreateOrderAsync();
         BackendStub.MarkPaid(_backend.App, order!.OutTradeNo);
         await _api.GetProfileAsync();
         Assert.True(styles.cwy());
 
-        var created = await styles.aoh("会议纪要", "整理成要点");
-        Assert.True(await styles.aoh(created!.Id, "纪要", "整理成三条要点"));
-        await styles.cwz();
-        Assert.Equal("整理成三条要点", styles.aoh(created.Id)!.cue);
+        var created = await styles.CreateStyleAsync("会议纪要", "整理成要点");
+        Assert.True(await styles.UpdateStyleAsync(created!.Id, "纪要", "整理成三条要点"));
+        await styles.ReloadStylesAsync();
+        Assert.Equal("整理成三条要点", styles.FindStyle(created.Id)!.Prompt);
 
         AppSettings.GetInstance().WritingStyleKey = "custom:" + created.Id;
         Assert.StartsWith("[custom]", await PromptOptimizer.Instance.OptimizeAsync("你好", null));
 
-        Assert.True(await styles.cxa(created.Id));
-        Assert.False(await styles.cxa(created.Id));
-        await styles.cwz();
-        Assert.Empty(styles.cww());
+        Assert.True(await styles.DeleteStyleAsync(created.Id));
+        Assert.False(await styles.DeleteStyleAsync(created.Id));
+        await styles.ReloadStylesAsync();
+        Assert.Empty(styles.GetStyles());
     }
 
     [Fact]
@@ -118,12 +118,12 @@ public class BackendClientTests : IClassFixture<BackendFixture>
         await BackendFixture.SignUpAsync(_backend);
         bool raised = false;
         Action onExhausted = () => raised = true;
-        AppHost.Instance2.SubscribeQuotaExhausted(onExhausted);
+        AppHost.Instance.SubscribeQuotaExhausted(onExhausted);
 
         Assert.NotNull(await PromptOptimizer.Instance.OptimizeAsync(new string('字', 50), null));
         Assert.Null(await PromptOptimizer.Instance.OptimizeAsync(new string('字', 20), null));
 
-        AppHost.Instance2.UnsubscribeQuotaExhausted(onExhausted);
+        AppHost.Instance.UnsubscribeQuotaExhausted(onExhausted);
         Assert.True(raised);
         Assert.True(AppSettings.GetInstance().IsQuotaExhausted);
     }
@@ -137,7 +137,7 @@ public class BackendClientTests : IClassFixture<BackendFixture>
         try
         {
             Assert.Equal("无法连接服务器，请稍后重试", await _api.LoginAsync("138", "pw"));
-            Assert.Equal((string.Empty, string.Empty), await _api.cyg());
+            Assert.Equal((string.Empty, string.Empty), await _api.CheckForUpdateAsync());
             settings.AuthToken = "t";
             Assert.Null(await PromptOptimizer.Instance.OptimizeAsync("你好", null));
         }

@@ -28,9 +28,9 @@ public sealed class BackendFixture : IAsyncLifetime
     public static async Task<string> SignUpAsync(BackendFixture backend)
     {
         string phone = "138" + Interlocked.Increment(ref _phone).ToString("D8");
-        Assert.Null(await ApiClient.avh().SendSmsCodeAsync(phone));
+        Assert.Null(await ApiClient.GetInstance().SendSmsCodeAsync(phone));
         string code = backend.App.Services.GetRequiredService<BackendState>().SmsCodes[phone];
-        Assert.Null(await ApiClient.avh().RegisterAsync(phone, code, "pw123456", null));
+        Assert.Null(await ApiClient.GetInstance().RegisterAsync(phone, code, "pw123456", null));
         return phone;
     }
 }

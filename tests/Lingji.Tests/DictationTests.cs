@@ -8,7 +8,7 @@ public class DictationTests : IClassFixture<BackendFixture>, IDisposable
     private readonly List<string> _typed = new();
     private readonly List<string> _events = new();
     private readonly AppState _state;
-    private readonly HotkeyManager _hotkeys = HotkeyManager.aeh();
+    private readonly HotkeyManager _hotkeys = HotkeyManager.GetInstance();
     private readonly TaskCompletionSource _finished = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
     public DictationTests(BackendFixture backend)
@@ -27,7 +27,7 @@ public class DictationTests : IClassFixture<BackendFixture>, IDisposable
         UsageStatistics.GetInstance().Clear();
         _state = new AppState(new Recording(() => _microphone), _typed.Add);
 
-        var host = AppHost.Instance2;
+        var host = AppHost.Instance;
         host.SubscribeRecordingStarted(OnStarted);
         host.SubscribeTranslateModeChanged(OnTranslateMode);
         host.SubscribeRecordingStopped(OnStopped);
@@ -40,7 +40,7 @@ public class DictationTests : IClassFixture<BackendFixture>, IDisposable
 
     public void Dispose()
     {
-        var host = AppHost.Instance2;
+        var host = AppHost.Instance;
         host.UnsubscribeRecordingStarted(OnStarted);
         host.UnsubscribeTranslateModeChanged(OnTranslateMode);
         host.UnsubscribeRecordingStopped(OnStopped);
@@ -161,7 +161,7 @@ public class DictationTests : IClassFixture<BackendFixture>, IDisposable
     {
         AppSettings.GetInstance().AsrModelPath = Directory.CreateTempSubdirectory().FullName;
 
-        Assert.False(SpeechRecognizer.GetInstance().cwm());
+        Assert.False(SpeechRecognizer.GetInstance().LoadModel());
         Assert.False(SpeechRecognizer.GetInstance().IsReady());
         Assert.Equal(string.Empty, SpeechRecognizer.GetInstance().Recognize(new float[16000]));
     }

@@ -2,7 +2,7 @@ using System.Windows.Input;
 
 public class HotkeyTests
 {
-    private readonly HotkeyManager _hotkeys = HotkeyManager.aeh();
+    private readonly HotkeyManager _hotkeys = HotkeyManager.GetInstance();
     private int _activated, _translated;
 
     private void Count(Action test)
@@ -74,7 +74,7 @@ public class HotkeyTests
     public void SettingANewHotkeyDropsThePendingModifierTap() => Count(() =>
     {
         _hotkeys.ProcessKey(165, true);
-        try { _hotkeys.aeh(new KeyGesture(165, ModifierKeys.None), null); }
+        try { _hotkeys.SetHotkeys(new KeyGesture(165, ModifierKeys.None), null); }
         catch (DllNotFoundException) { } // 这里没有 user32.dll，键盘钩子装不上
         _hotkeys.ProcessKey(165, false);
         Assert.Equal(0, _activated);

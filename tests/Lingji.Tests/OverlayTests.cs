@@ -4,7 +4,7 @@ public class OverlayTests
     public async Task OverlayModesFollowTheHubEvents()
     {
         var vm = new OverlayViewModel();
-        var host = AppHost.Instance2;
+        var host = AppHost.Instance;
 
         host.RaiseRecordingStarted();
         Assert.Equal(OverlayState.RecordingWaveform, vm.DisplayMode);

@@ -10,7 +10,7 @@ public class StatisticsTests
         stats.Record(monday, 30, "a", "本周一", true, false);
         stats.Record(DateTime.Now, 12, "b", "今天", true, true);
 
-        UsageStatistics.bdg();
+        UsageStatistics.Load();
         var vm = new StatsViewModel();
 
         Assert.Equal(3, stats.TotalSessions);

@@ -21,14 +21,14 @@ namespace App.Login
 
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
-            AppHost.Instance2.SubscribeRecordingStarted(OnRecordingStarted);
-            AppHost.Instance2.SubscribeRecordingStopped(OnProcessing);
-            AppHost.Instance2.TextUpdated += OnTextUpdated;
-            AppHost.Instance2.SubscribeErrorOccurred(OnModeReset);
-            AppHost.Instance2.SubscribeRecordingCancelled(OnModeReset);
-            AppHost.Instance2.SubscribeTranslateModeChanged(OnRecordingToggled);
-            AppHost.Instance2.SubscribeSettingsChanged(OnSettingsChanged);
-            AppHost.Instance2.SubscribeQuotaExhausted(OnQuotaExhausted);
+            AppHost.Instance.SubscribeRecordingStarted(OnRecordingStarted);
+            AppHost.Instance.SubscribeRecordingStopped(OnProcessing);
+            AppHost.Instance.TextUpdated += OnTextUpdated;
+            AppHost.Instance.SubscribeErrorOccurred(OnModeReset);
+            AppHost.Instance.SubscribeRecordingCancelled(OnModeReset);
+            AppHost.Instance.SubscribeTranslateModeChanged(OnRecordingToggled);
+            AppHost.Instance.SubscribeSettingsChanged(OnSettingsChanged);
+            AppHost.Instance.SubscribeQuotaExhausted(OnQuotaExhausted);
         }
 
         private static readonly Brush ActiveTabBrush = (Brush)System.Windows.Application.Current.FindResource(StringCache.Get(1849996318));
@@ -44,14 +44,14 @@ namespace App.Login
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             statusTimer?.Stop();
-            AppHost.Instance2.UnsubscribeRecordingStarted(OnRecordingStarted);
-            AppHost.Instance2.UnsubscribeRecordingStopped(OnProcessing);
-            AppHost.Instance2.TextUpdated -= OnTextUpdated;
-            AppHost.Instance2.UnsubscribeErrorOccurred(OnModeReset);
-            AppHost.Instance2.UnsubscribeRecordingCancelled(OnModeReset);
-            AppHost.Instance2.UnsubscribeTranslateModeChanged(OnRecordingToggled);
-            AppHost.Instance2.UnsubscribeSettingsChanged(OnSettingsChanged);
-            AppHost.Instance2.UnsubscribeQuotaExhausted(OnQuotaExhausted);
+            AppHost.Instance.UnsubscribeRecordingStarted(OnRecordingStarted);
+            AppHost.Instance.UnsubscribeRecordingStopped(OnProcessing);
+            AppHost.Instance.TextUpdated -= OnTextUpdated;
+            AppHost.Instance.UnsubscribeErrorOccurred(OnModeReset);
+            AppHost.Instance.UnsubscribeRecordingCancelled(OnModeReset);
+            AppHost.Instance.UnsubscribeTranslateModeChanged(OnRecordingToggled);
+            AppHost.Instance.UnsubscribeSettingsChanged(OnSettingsChanged);
+            AppHost.Instance.UnsubscribeQuotaExhausted(OnQuotaExhausted);
         }
 
         private void OnActivateTabClick(object sender, System.Windows.Input.MouseButtonEventArgs e)

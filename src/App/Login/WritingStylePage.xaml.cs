@@ -16,12 +16,12 @@ namespace App.Login
             InitializeComponent();
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
-            AppHost.Instance2.SubscribeQuotaExhausted(OnQuotaExhausted);
+            AppHost.Instance.SubscribeQuotaExhausted(OnQuotaExhausted);
         }
 
         private void OnUnloaded(object sender, System.Windows.RoutedEventArgs e)
         {
-            AppHost.Instance2.UnsubscribeQuotaExhausted(OnQuotaExhausted);
+            AppHost.Instance.UnsubscribeQuotaExhausted(OnQuotaExhausted);
         }
 
         private void OnQuotaExhausted()
@@ -114,13 +114,13 @@ namespace App.Login
             var token = AppSettings.GetInstance().AuthToken;
             if (string.IsNullOrEmpty(token)) return;
 
-            bool reloaded = await BackendClient.aoh().cwz();
+            bool reloaded = await BackendClient.GetInstance().ReloadStylesAsync();
 
             string saved = AppSettings.GetInstance().WritingStyleKey;
             if (saved.StartsWith(StringCache.Get(1849985988)))
             {
                 string id = saved[7..];
-                var item = BackendClient.aoh().aoh(id);
+                var item = BackendClient.GetInstance().FindStyle(id);
                 if (item is null && reloaded)
                     AppSettings.GetInstance().WritingStyleKey = builtInStyles?.FirstOrDefault()?.Key ?? "ghost";
             }
@@ -172,7 +172,7 @@ namespace App.Login
         private void RenderCustomStyles()
         {
             customStylesPanel.Children.Clear();
-            var drafts = BackendClient.aoh().cww();
+            var drafts = BackendClient.GetInstance().GetStyles();
 
             if (drafts.Count == 0)
             {
@@ -197,7 +197,7 @@ namespace App.Login
                 var headerRow = new System.Windows.Controls.DockPanel();
                 var nameText = new System.Windows.Controls.TextBlock
                 {
-                    Text = d.cud, // Name
+                    Text = d.Name,
                     FontSize = 13,
                     FontWeight = System.Windows.FontWeights.SemiBold,
                     VerticalAlignment = System.Windows.VerticalAlignment.Center,
@@ -218,11 +218,11 @@ namespace App.Login
                 };
                 btnEdit.Click += async (_, _) =>
                 {
-                    var result = ShowStyleDialog(d.cud, d.cue);
+                    var result = ShowStyleDialog(d.Name, d.Prompt);
                     if (result is null) return;
-                    if (await BackendClient.aoh().aoh(d.Id, result.Value.Item1, result.Value.Item2))
+                    if (await BackendClient.GetInstance().UpdateStyleAsync(d.Id, result.Value.Item1, result.Value.Item2))
                     {
-                        await BackendClient.aoh().cwz();
+                        await BackendClient.GetInstance().ReloadStylesAsync();
                         RenderCustomStyles();
                     }
                     else
@@ -240,11 +240,11 @@ namespace App.Login
                 btnDelete.Click += async (_, _) =>
                 {
                     if (System.Windows.MessageBox.Show("确认删除？", "确认", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) != System.Windows.MessageBoxResult.Yes) return;
-                    if (await BackendClient.aoh().cxa(d.Id))
+                    if (await BackendClient.GetInstance().DeleteStyleAsync(d.Id))
                     {
                         if (AppSettings.GetInstance().WritingStyleKey == StringCache.Get(1849985988) + d.Id)
                             AppSettings.GetInstance().WritingStyleKey = builtInStyles?.FirstOrDefault()?.Key ?? "ghost";
-                        await BackendClient.aoh().cwz();
+                        await BackendClient.GetInstance().ReloadStylesAsync();
                         RenderCustomStyles();
                     }
                     else
@@ -258,7 +258,7 @@ namespace App.Login
                 headerRow.Children.Add(btnPanel);
                 headerRow.Children.Add(nameText);
 
-                string descText = d.cue.Length > 60 ? d.cue[..60] + "…" : d.cue;
+                string descText = d.Prompt.Length > 60 ? d.Prompt[..60] + "…" : d.Prompt;
                 var desc = new System.Windows.Controls.TextBlock
                 {
                     Text = descText,
@@ -357,7 +357,7 @@ namespace App.Login
 
         private async void OnAddClick(object sender, System.Windows.RoutedEventArgs e)
         {
-            if (!BackendClient.aoh().cwy())
+            if (!BackendClient.GetInstance().cwy())
             {
                 System.Windows.MessageBox.Show(StringCache.Get(1849997889), StringCache.Get(1849997898), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                 return;
@@ -367,12 +367,12 @@ namespace App.Login
             if (result is null) return;
 
             addButton.IsEnabled = false;
-            var item = await BackendClient.aoh().aoh(result.Value.Item1, result.Value.Item2);
+            var item = await BackendClient.GetInstance().CreateStyleAsync(result.Value.Item1, result.Value.Item2);
             addButton.IsEnabled = true;
 
             if (item is not null)
             {
-                await BackendClient.aoh().cwz();
+                await BackendClient.GetInstance().ReloadStylesAsync();
                 RenderCustomStyles();
                 AppSettings.GetInstance().WritingStyleKey = string.Concat(StringCache.Get(1849985988), item.Id);
                 UpdateSelection();

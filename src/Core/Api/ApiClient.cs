@@ -47,12 +47,12 @@ public sealed class ApiClient
     /// <summary>
     /// 单例
     /// </summary>
-    public static ApiClient avh() => _instance;
+    public static ApiClient GetInstance() => _instance;
 
     /// <summary>
     /// 检查更新：最新版本号与下载地址，失败时为空字符串
     /// </summary>
-    public async Task<(string, string)> cyg()
+    public async Task<(string, string)> CheckForUpdateAsync()
     {
         var (version, _) = await SendAsync<VersionInfo>(HttpMethod.Get, "/api/v1/app/version");
         return version is null ? (string.Empty, string.Empty) : (version.LatestVersion, version.DownloadUrl);

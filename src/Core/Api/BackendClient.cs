@@ -16,13 +16,13 @@ public sealed class CustomWritingStyle
     /// 风格名称
     /// </summary>
     [JsonPropertyName("name")]
-    public string cud { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
 
     /// <summary>
     /// 风格说明（提示词）
     /// </summary>
     [JsonPropertyName("prompt")]
-    public string cue { get; set; } = string.Empty;
+    public string Prompt { get; set; } = string.Empty;
 }
 
 /// <summary>
@@ -37,14 +37,14 @@ public sealed class BackendClient
     /// <summary>
     /// 单例
     /// </summary>
-    public static BackendClient aoh() => _instance;
+    public static BackendClient GetInstance() => _instance;
 
     /// <summary>
     /// 重新载入自定义风格；失败时保留已载入的风格并返回 false
     /// </summary>
-    public async Task<bool> cwz()
+    public async Task<bool> ReloadStylesAsync()
     {
-        var (styles, error) = await ApiClient.avh().SendAsync<List<CustomWritingStyle>>(HttpMethod.Get, CustomStylesPath);
+        var (styles, error) = await ApiClient.GetInstance().SendAsync<List<CustomWritingStyle>>(HttpMethod.Get, CustomStylesPath);
         if (error is null)
             _styles = styles ?? new List<CustomWritingStyle>();
         return error is null;
@@ -53,30 +53,30 @@ public sealed class BackendClient
     /// <summary>
     /// 已载入的自定义风格
     /// </summary>
-    public List<CustomWritingStyle> cww() => _styles;
+    public List<CustomWritingStyle> GetStyles() => _styles;
 
     /// <summary>
     /// 按编号查找已载入的风格
     /// </summary>
-    public CustomWritingStyle? aoh(string id) => _styles.FirstOrDefault(s => s.Id == id);
+    public CustomWritingStyle? FindStyle(string id) => _styles.FirstOrDefault(s => s.Id == id);
 
     /// <summary>
     /// 新建风格，失败时为 null
     /// </summary>
-    public async Task<CustomWritingStyle?> aoh(string name, string prompt) =>
-        (await ApiClient.avh().SendAsync<CustomWritingStyle>(HttpMethod.Post, CustomStylesPath, new { name, prompt })).Value;
+    public async Task<CustomWritingStyle?> CreateStyleAsync(string name, string prompt) =>
+        (await ApiClient.GetInstance().SendAsync<CustomWritingStyle>(HttpMethod.Post, CustomStylesPath, new { name, prompt })).Value;
 
     /// <summary>
     /// 修改风格
     /// </summary>
-    public async Task<bool> aoh(string id, string name, string prompt) =>
-        (await ApiClient.avh().SendAsync<CustomWritingStyle>(HttpMethod.Put, CustomStylesPath + "/" + id, new { name, prompt })).Error is null;
+    public async Task<bool> UpdateStyleAsync(string id, string name, string prompt) =>
+        (await ApiClient.GetInstance().SendAsync<CustomWritingStyle>(HttpMethod.Put, CustomStylesPath + "/" + id, new { name, prompt })).Error is null;
 
     /// <summary>
     /// 删除风格
     /// </summary>
-    public async Task<bool> cxa(string id) =>
-        (await ApiClient.avh().SendAsync<JsonElement>(HttpMethod.Delete, CustomStylesPath + "/" + id)).Error is null;
+    public async Task<bool> DeleteStyleAsync(string id) =>
+        (await ApiClient.GetInstance().SendAsync<JsonElement>(HttpMethod.Delete, CustomStylesPath + "/" + id)).Error is null;
 
     /// <summary>
     /// 是否可以添加自定义风格（会员）

@@ -25,9 +25,9 @@ public sealed partial class PromptOptimizer
         if (settings.WritingStyleKey.StartsWith(prefix))
         {
             string id = settings.WritingStyleKey[prefix.Length..];
-            if (BackendClient.aoh().aoh(id) is null)
-                await BackendClient.aoh().cwz();
-            request.CustomPrompt = BackendClient.aoh().aoh(id)?.cue;
+            if (BackendClient.GetInstance().FindStyle(id) is null)
+                await BackendClient.GetInstance().ReloadStylesAsync();
+            request.CustomPrompt = BackendClient.GetInstance().FindStyle(id)?.Prompt;
         }
         else
         {
@@ -42,7 +42,7 @@ public sealed partial class PromptOptimizer
             if (response.StatusCode == HttpStatusCode.PaymentRequired)
             {
                 settings.IsQuotaExhausted = true;
-                AppHost.Instance2.RaiseQuotaExhausted();
+                AppHost.Instance.RaiseQuotaExhausted();
                 return null;
             }
             if (!response.IsSuccessStatusCode)

@@ -7,5 +7,5 @@ public sealed partial class AppState
     /// <summary>
     /// 启动时创建：麦克风录音，结果粘贴到焦点程序
     /// </summary>
-    public static AppState aic() => _current ??= new AppState(new Recording(() => new WaveInEvent()), TextInput.Paste);
+    public static AppState Start() => _current ??= new AppState(new Recording(() => new WaveInEvent()), TextInput.Paste);
 }

@@ -9,7 +9,7 @@ public sealed partial class AccountViewModel
         ref string? memberSince, ref string? inviteCode, ref int freeMonthlyQuota, ref int vipMonthlyQuota, ref string? qrCodeUrl,
         ref string? currentOutTradeNo, ref string? paymentStatusText, ref string? paymentError)
     {
-        api = ApiClient.avh();
+        api = ApiClient.GetInstance();
         errorMessage = null;
         displayUsername = string.Empty;
         displayEmail = string.Empty;

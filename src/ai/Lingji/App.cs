@@ -44,11 +44,11 @@ namespace App.Login
                     return;
                 }
             }
-            SpeechRecognizer.GetInstance().cwm();
-            AppState.aic();
-            UsageStatistics.bdg();
-            HotkeyManager.aeh().aeh(AppSettings.GetInstance().ActivateHotkey, AppSettings.GetInstance().TranslateHotkey);
-            AppHost.Instance2.SubscribeSettingsChanged(() => CheckForUpdatesAsync());
+            SpeechRecognizer.GetInstance().LoadModel();
+            AppState.Start();
+            UsageStatistics.Load();
+            HotkeyManager.GetInstance().SetHotkeys(AppSettings.GetInstance().ActivateHotkey, AppSettings.GetInstance().TranslateHotkey);
+            AppHost.Instance.SubscribeSettingsChanged(() => CheckForUpdatesAsync());
             overlayWindow = new OverlayWindow();
             CreateTrayIcon();
             if (!AppSettings.GetInstance().HideOnStartup)
@@ -97,7 +97,7 @@ namespace App.Login
         {
             try
             {
-                var v = await ApiClient.avh().cyg();
+                var v = await ApiClient.GetInstance().CheckForUpdateAsync();
                 string latestVer = v.Item1;
                 string downloadUrl = v.Item2;
                 if (!string.IsNullOrEmpty(latestVer) && !string.IsNullOrEmpty(downloadUrl))
@@ -122,7 +122,7 @@ namespace App.Login
 
         private void ExitApplication()
         {
-            HotkeyManager.aeh().cvq();
+            HotkeyManager.GetInstance().Unhook();
             SpeechRecognizer.GetInstance().Dispose();
             trayIcon?.Dispose();
             overlayWindow?.Close();
@@ -198,7 +198,7 @@ namespace App.Login
 
         protected override void OnExit(System.Windows.ExitEventArgs e)
         {
-            HotkeyManager.aeh().cvq();
+            HotkeyManager.GetInstance().Unhook();
             SpeechRecognizer.GetInstance().Dispose();
             trayIcon?.Dispose();
             ReleaseSingleInstanceMutex();
@@ -267,7 +267,7 @@ namespace App.Login
         [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "10.0.2.0")]
         public static void Main()
         {
-            if (!LaunchGuard.bcq())
+            if (!LaunchGuard.IsSystemSupported())
             {
                 return;
             }

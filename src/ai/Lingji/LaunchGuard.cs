@@ -11,7 +11,7 @@ namespace App.Login
         /// <summary>
         /// 系统满足要求时返回 true，否则提示并返回 false
         /// </summary>
-        public static bool bcq()
+        public static bool IsSystemSupported()
         {
             if (OperatingSystem.IsWindowsVersionAtLeast(10))
             {
