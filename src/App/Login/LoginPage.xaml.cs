@@ -179,7 +179,7 @@ namespace App.Login
         private void SetLoading(bool loading)
         {
             LoadingRing.Visibility = loading ? Visibility.Visible : Visibility.Collapsed;
-            PasswordModeButton.IsEnabled = !loading;
+            RegisterButton.IsEnabled = !loading;
             LoginButton.IsEnabled = !loading;
             SmsLoginButton.IsEnabled = !loading;
             SendSmsButton.IsEnabled = !loading && _vm.CanSendSms;
@@ -189,7 +189,7 @@ namespace App.Login
         private async void SendSms_Click(object sender, RoutedEventArgs e)
         {
             SetLoading(true);
-            await _vm.SendSmsAsync(UsernameBox.Text.Trim());
+            await _vm.SendSmsAsync(PhoneBox.Text.Trim());
             SetLoading(false);
             UpdateError();
             UpdateSendSmsButton();
@@ -226,7 +226,7 @@ namespace App.Login
         private async void PasswordLogin_Click(object sender, RoutedEventArgs e)
         {
             SetLoading(true);
-            await _vm.LoginAsync(UsernameBox.Text.Trim(), LoginPasswordBox.Password.Trim());
+            await _vm.LoginAsync(PhoneBox.Text.Trim(), LoginPasswordBox.Password.Trim());
             SetLoading(false);
             UpdateError();
 
@@ -239,7 +239,7 @@ namespace App.Login
         private async void SmsLogin_Click(object sender, RoutedEventArgs e)
         {
             SetLoading(true);
-            await _vm.SmsLoginAsync(UsernameBox.Text.Trim(), SmsCodeBox.Text.Trim());
+            await _vm.SmsLoginAsync(PhoneBox.Text.Trim(), SmsCodeBox.Text.Trim());
             SetLoading(false);
             UpdateError();
 
@@ -252,7 +252,7 @@ namespace App.Login
         private async void Register_Click(object sender, RoutedEventArgs e)
         {
             SetLoading(true);
-            await _vm.RegisterAsync(UsernameBox.Text.Trim(), EmailBox.Text.Trim(), RegisterPasswordBox.Password.Trim(), InviteCodeBox.Text.Trim());
+            await _vm.RegisterAsync(PhoneBox.Text.Trim(), RegisterCodeBox.Text.Trim(), RegisterPasswordBox.Password.Trim(), InviteCodeBox.Text.Trim());
             SetLoading(false);
             UpdateError();
 

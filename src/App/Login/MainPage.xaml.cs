@@ -26,7 +26,7 @@ namespace App.Login
             AppHost.Instance.TextUpdated += OnTextUpdated;
             AppHost.Instance.SubscribeErrorOccurred(OnModeReset);
             AppHost.Instance.SubscribeRecordingCancelled(OnModeReset);
-            AppHost.Instance.SubscribeTranslateModeChanged(OnRecordingToggled);
+            AppHost.Instance.SubscribeTranslateModeChanged(OnTranslateModeChanged);
             AppHost.Instance.SubscribeSettingsChanged(OnSettingsChanged);
             AppHost.Instance.SubscribeQuotaExhausted(OnQuotaExhausted);
         }
@@ -38,7 +38,7 @@ namespace App.Login
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             UpdateHotkeyTexts();
-            StartupBorder.Visibility = AppSettings.GetInstance().IsQuotaExhausted ? Visibility.Visible : Visibility.Collapsed;
+            QuotaBanner.Visibility = AppSettings.GetInstance().IsQuotaExhausted ? Visibility.Visible : Visibility.Collapsed;
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
@@ -49,7 +49,7 @@ namespace App.Login
             AppHost.Instance.TextUpdated -= OnTextUpdated;
             AppHost.Instance.UnsubscribeErrorOccurred(OnModeReset);
             AppHost.Instance.UnsubscribeRecordingCancelled(OnModeReset);
-            AppHost.Instance.UnsubscribeTranslateModeChanged(OnRecordingToggled);
+            AppHost.Instance.UnsubscribeTranslateModeChanged(OnTranslateModeChanged);
             AppHost.Instance.UnsubscribeSettingsChanged(OnSettingsChanged);
             AppHost.Instance.UnsubscribeQuotaExhausted(OnQuotaExhausted);
         }
@@ -134,11 +134,11 @@ namespace App.Login
             Dispatcher.Invoke(ShowListeningStatus);
         }
 
-        private void OnRecordingToggled(bool isRecording)
+        private void OnTranslateModeChanged(bool isTranslate)
         {
             var state = new ToggleUpdateState();
             state.PageOwner = this;
-            state.IsRecording = isRecording;
+            state.IsTranslate = isTranslate;
             Dispatcher.Invoke(state.Apply);
         }
 
@@ -171,7 +171,7 @@ namespace App.Login
             Dispatcher.Invoke(ShowQuotaBanner);
         }
 
-        private void OnCloseButtonClick(object sender, RoutedEventArgs e)
+        private void OnVipButtonClick(object sender, RoutedEventArgs e)
         {
             if (Window.GetWindow(this) is MainWindow mainWindow)
             {
@@ -205,7 +205,7 @@ namespace App.Login
 
         private void ShowQuotaBanner()
         {
-            StartupBorder.Visibility = Visibility.Visible;
+            QuotaBanner.Visibility = Visibility.Visible;
         }
 
         private sealed partial class TextUpdateState
@@ -237,14 +237,14 @@ namespace App.Login
         private sealed partial class ToggleUpdateState
         {
             public MainPage? PageOwner;
-            public bool IsRecording;
+            public bool IsTranslate;
 
             /// <summary>
             /// 记录这次录音是否翻译
             /// </summary>
             public void Apply()
             {
-                PageOwner!.lastWasTranslation = IsRecording;
+                PageOwner!.lastWasTranslation = IsTranslate;
             }
         }
     }

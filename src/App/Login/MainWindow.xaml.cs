@@ -32,7 +32,7 @@ public sealed partial class MainWindow : Wpf.Ui.Controls.FluentWindow
 		MainNavigation.Navigate(typeof(PaymentPage));
 	}
 
-	public void NavigateToLogs()
+	public void NavigateToAbout()
 	{
 		MainNavigation.Navigate(typeof(AboutPage));
 	}

@@ -41,7 +41,7 @@ namespace App.Login
             BuildBars();
             BuildSpinAnimation();
             BuildTimer();
-            recordingBorder.SizeChanged += RecordingBorder_SizeChanged;
+            spinnerBorder.SizeChanged += SpinnerBorder_SizeChanged;
             _viewModel.PropertyChanged += ViewModel_PropertyChanged;
             Loaded += OnWindowLoaded;
             PositionNearTaskbar();
@@ -72,23 +72,23 @@ namespace App.Login
 
         private void UpdateBackgroundColor(bool translate)
         {
-            idleBorder.Background = translate
+            waveformBorder.Background = translate
                 ? TranslateBackground
                 : ActiveBackground;
-            recordingBorder.Background = translate
+            spinnerBorder.Background = translate
                 ? TranslateInactiveBackground
                 : InactiveBackground;
         }
 
         private void ApplyDisplayMode(OverlayState mode)
         {
-            idleBorder.Visibility = mode == OverlayState.RecordingWaveform
+            waveformBorder.Visibility = mode == OverlayState.RecordingWaveform
                 ? Visibility.Visible : Visibility.Collapsed;
-            recordingBorder.Visibility = mode == OverlayState.Spinner
+            spinnerBorder.Visibility = mode == OverlayState.Spinner
                 ? Visibility.Visible : Visibility.Collapsed;
-            translateBorder.Visibility = mode == OverlayState.OutputWarning
+            outputWarningBorder.Visibility = mode == OverlayState.OutputWarning
                 ? Visibility.Visible : Visibility.Collapsed;
-            processingBorder.Visibility = mode == OverlayState.Confirmed
+            confirmedBorder.Visibility = mode == OverlayState.Confirmed
                 ? Visibility.Visible : Visibility.Collapsed;
             errorBorder.Visibility = mode == OverlayState.Error
                 ? Visibility.Visible : Visibility.Collapsed;
@@ -295,10 +295,10 @@ namespace App.Login
             arcCanvas.Children.Add(path);
         }
 
-        private void RecordingBorder_SizeChanged(object sender, System.Windows.SizeChangedEventArgs args)
+        private void SpinnerBorder_SizeChanged(object sender, System.Windows.SizeChangedEventArgs args)
         {
-            recordingBorder.Clip = new RectangleGeometry(
-                new Rect(0, 0, recordingBorder.ActualWidth, recordingBorder.ActualHeight),
+            spinnerBorder.Clip = new RectangleGeometry(
+                new Rect(0, 0, spinnerBorder.ActualWidth, spinnerBorder.ActualHeight),
                 20,
                 20);
         }

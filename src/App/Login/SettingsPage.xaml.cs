@@ -327,13 +327,13 @@ namespace App.Login
 		private void UpdateStatus()
 		{
 			bool isReady = SpeechRecognizer.GetInstance().IsReady();
-			this.LoginStatusText.Text = (isReady ? StringCache.Get(1849997312) : StringCache.Get(1849997327));
-			this.LoginStatusText.Foreground = (isReady ? new SolidColorBrush((Color)ColorConverter.ConvertFromString(StringCache.Get(1849998321))) : ((TryFindResource(StringCache.Get(1849997331)) as Brush) ?? System.Windows.Media.Brushes.Gray));
+			this.ModelStatusText.Text = (isReady ? StringCache.Get(1849997312) : StringCache.Get(1849997327));
+			this.ModelStatusText.Foreground = (isReady ? new SolidColorBrush((Color)ColorConverter.ConvertFromString(StringCache.Get(1849998321))) : ((TryFindResource(StringCache.Get(1849997331)) as Brush) ?? System.Windows.Media.Brushes.Gray));
 		}
 
 		private void OnVersionTextClick(object sender, MouseButtonEventArgs e)
 		{
-			(System.Windows.Window.GetWindow(this) as MainWindow)?.NavigateToLogs();
+			(System.Windows.Window.GetWindow(this) as MainWindow)?.NavigateToAbout();
 		}
 
 		private static void SetLaunchAtLogin(bool enabled)
