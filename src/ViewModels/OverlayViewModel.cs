@@ -19,14 +19,14 @@ public sealed partial class OverlayViewModel : ViewModelBase
     public OverlayViewModel()
     {
         var host = AppHost.Instance;
-        host.SubscribeRecordingStarted(new Action(OnRecordingStarted));
-        host.SubscribeTranslateModeChanged(new Action<bool>(OnTranslateModeChanged));
-        host.SubscribeRecordingStopped(new Action(OnRecordingStopped));
-        host.SubscribeRecordingCancelled(new Action(OnRecordingCancelled));
-        host.SubscribeProcessingStarted(new Action(OnProcessingStarted));
-        host.SubscribeProcessingCompleted(new Action(OnProcessingCompleted));
-        host.SubscribeErrorOccurred(new Action(OnErrorOccurred));
-        host.SubscribeAudioLevelChanged(new Action<float>(OnAudioLevelChanged));
+        host.SubscribeRecordingStarted(OnRecordingStarted);
+        host.SubscribeTranslateModeChanged(OnTranslateModeChanged);
+        host.SubscribeRecordingStopped(OnRecordingStopped);
+        host.SubscribeRecordingCancelled(OnRecordingCancelled);
+        host.SubscribeProcessingStarted(OnProcessingStarted);
+        host.SubscribeProcessingCompleted(OnProcessingCompleted);
+        host.SubscribeErrorOccurred(OnErrorOccurred);
+        host.SubscribeAudioLevelChanged(OnAudioLevelChanged);
     }
 
     public OverlayState DisplayMode

@@ -38,8 +38,7 @@ public sealed partial class StatsViewModel : ViewModelBase
             if (Stats.TotalSessions <= 0)
                 return EmptyText;
 
-            double totalDuration = Stats.TotalDuration;
-            return UsageStatistics.FormatDuration(totalDuration / Stats.TotalSessions);
+            return UsageStatistics.FormatDuration(Stats.TotalDuration / Stats.TotalSessions);
         }
     }
 
@@ -61,8 +60,7 @@ public sealed partial class StatsViewModel : ViewModelBase
     {
         get
         {
-            int count = Stats.History.Count(h => h.IsLlmOptimized);
-            return count.ToString(NumberFormat) + StringCache.Get(1849983740);
+            return Stats.History.Count(h => h.IsLlmOptimized).ToString(NumberFormat) + StringCache.Get(1849983740);
         }
     }
 

@@ -66,7 +66,6 @@ public sealed partial class AboutPage : Page
 
     private void OnWindowSizeChanged(object sender, SizeChangedEventArgs e)
     {
-        double height = e.NewSize.Height;
-        UpdateMaxHeight(height);
+        UpdateMaxHeight(e.NewSize.Height);
     }
 }

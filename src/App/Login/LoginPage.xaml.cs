@@ -216,8 +216,7 @@ namespace App.Login
 
         private void OpenOptions_Click(object sender, MouseButtonEventArgs e)
         {
-            Window? window = Window.GetWindow(this);
-            if (window is MainWindow mainWindow)
+            if (Window.GetWindow(this) is MainWindow mainWindow)
             {
                 mainWindow.NavigateToOptions();
             }

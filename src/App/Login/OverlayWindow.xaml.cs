@@ -158,8 +158,8 @@ namespace App.Login
             fade.Completed += FadeAnimation_Completed;
 
             BeginAnimation(OpacityProperty, fade);
-            ((ScaleTransform)rootGrid.RenderTransform).BeginAnimation(ScaleTransform.ScaleXProperty, scaleX);
-            ((ScaleTransform)rootGrid.RenderTransform).BeginAnimation(ScaleTransform.ScaleYProperty, scaleY);
+            rootGrid.RenderTransform.BeginAnimation(ScaleTransform.ScaleXProperty, scaleX);
+            rootGrid.RenderTransform.BeginAnimation(ScaleTransform.ScaleYProperty, scaleY);
         }
 
         private void RunDismiss()
@@ -186,8 +186,8 @@ namespace App.Login
             fade.Completed += DismissAnimation_Completed;
 
             BeginAnimation(OpacityProperty, fade);
-            ((ScaleTransform)rootGrid.RenderTransform).BeginAnimation(ScaleTransform.ScaleXProperty, scaleX);
-            ((ScaleTransform)rootGrid.RenderTransform).BeginAnimation(ScaleTransform.ScaleYProperty, scaleY);
+            rootGrid.RenderTransform.BeginAnimation(ScaleTransform.ScaleXProperty, scaleX);
+            rootGrid.RenderTransform.BeginAnimation(ScaleTransform.ScaleYProperty, scaleY);
         }
 
         private void BuildBars()
@@ -261,7 +261,7 @@ namespace App.Login
             var centerY = 40.0 / 2;
             var radius = 17.0;
             var startAngle = _arcAngle * Math.PI / 180;
-            var sweepAngle = 4.71238898038469;
+            var sweepAngle = Math.PI * 1.5;
             var endAngle = startAngle + sweepAngle;
             var startX = centerX + radius * Math.Cos(startAngle);
             var startY = centerY + radius * Math.Sin(startAngle);

@@ -107,34 +107,29 @@ namespace App.Login
 			{
 				return;
 			}
-			int mappedKey;
 			if ((Key.LWin <= e.Key && e.Key <= Key.RWin) || (Key.LeftShift <= e.Key && e.Key <= Key.RightAlt))
 			{
 				switch (e.Key)
 				{
 				case Key.RightCtrl:
-					mappedKey = 163;
+					virtualKey = 163;
 					break;
 				case Key.LeftCtrl:
-					mappedKey = 162;
+					virtualKey = 162;
 					break;
 				case Key.RightAlt:
-					mappedKey = 165;
+					virtualKey = 165;
 					break;
 				case Key.LeftAlt:
-					mappedKey = 164;
+					virtualKey = 164;
 					break;
 				case Key.RightShift:
-					mappedKey = 161;
+					virtualKey = 161;
 					break;
 				case Key.LeftShift:
-					mappedKey = 160;
-					break;
-				default:
-					mappedKey = virtualKey;
+					virtualKey = 160;
 					break;
 				}
-				virtualKey = mappedKey;
 			}
 			KeyGesture hotkeyToSave = new KeyGesture(virtualKey, Keyboard.Modifiers);
 			this._viewModel.SetActivateHotkey(hotkeyToSave);
@@ -148,13 +143,7 @@ namespace App.Login
 			this._isCapturingActivateHotkey = false;
 			string displayString = AppSettings.GetInstance().ActivateHotkey.DisplayString;
 			this.ActivateHintText.Text = StringCache.Get(1849997525) + displayString + StringCache.Get(1849997480);
-			Border border = this.ActivateHotkeyBorder;
-			Brush brush = base.TryFindResource(StringCache.Get(1849997425)) as Brush;
-			if (brush == null)
-			{
-				brush = System.Windows.Media.Brushes.Gray;
-			}
-			border.BorderBrush = brush;
+			this.ActivateHotkeyBorder.BorderBrush = (base.TryFindResource(StringCache.Get(1849997425)) as Brush) ?? System.Windows.Media.Brushes.Gray;
 			this.ActivateHotkeyBorder.BorderThickness = new Thickness(1.0);
 		}
 
@@ -196,34 +185,29 @@ namespace App.Login
 			{
 				return;
 			}
-			int mappedKey;
 			if ((Key.LWin <= e.Key && e.Key <= Key.RWin) || (Key.LeftShift <= e.Key && e.Key <= Key.RightAlt))
 			{
 				switch (e.Key)
 				{
 				case Key.RightCtrl:
-					mappedKey = 163;
+					virtualKey = 163;
 					break;
 				case Key.LeftCtrl:
-					mappedKey = 162;
+					virtualKey = 162;
 					break;
 				case Key.RightAlt:
-					mappedKey = 165;
+					virtualKey = 165;
 					break;
 				case Key.LeftAlt:
-					mappedKey = 164;
+					virtualKey = 164;
 					break;
 				case Key.RightShift:
-					mappedKey = 161;
+					virtualKey = 161;
 					break;
 				case Key.LeftShift:
-					mappedKey = 160;
-					break;
-				default:
-					mappedKey = virtualKey;
+					virtualKey = 160;
 					break;
 				}
-				virtualKey = mappedKey;
 			}
 			KeyGesture hotkeyToSave = new KeyGesture(virtualKey, Keyboard.Modifiers);
 			this._viewModel.SetTranslateHotkey(hotkeyToSave);
@@ -237,13 +221,7 @@ namespace App.Login
 			this._isCapturingTranslateHotkey = false;
 			string displayString = AppSettings.GetInstance().TranslateHotkey?.DisplayString;
 			this.TranslateHintText.Text = ((!string.IsNullOrEmpty(displayString)) ? (StringCache.Get(1849997525) + displayString + StringCache.Get(1849997480)) : StringCache.Get(1849997491));
-			Border border = this.TranslateHotkeyBorder;
-			Brush brush = base.TryFindResource(StringCache.Get(1849997425)) as Brush;
-			if (brush == null)
-			{
-				brush = System.Windows.Media.Brushes.Gray;
-			}
-			border.BorderBrush = brush;
+			this.TranslateHotkeyBorder.BorderBrush = (base.TryFindResource(StringCache.Get(1849997425)) as Brush) ?? System.Windows.Media.Brushes.Gray;
 			this.TranslateHotkeyBorder.BorderThickness = new Thickness(1.0);
 		}
 
@@ -256,7 +234,7 @@ namespace App.Login
 
 		private void OnDefaultTranslateHotkeyClick(object sender, RoutedEventArgs e)
 		{
-			KeyGesture hotkeyToSave = new KeyGesture(160, Keyboard.Modifiers & ModifierKeys.None);
+			KeyGesture hotkeyToSave = new KeyGesture(160, ModifierKeys.None);
 			this._viewModel.SetTranslateHotkey(hotkeyToSave);
 			this.TranslateHotkeyText.Text = hotkeyToSave.DisplayString;
 			this.EndTranslateHotkeyCapture();

@@ -315,8 +315,7 @@ namespace App.Login
         private void OnCustomCardClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             if (string.IsNullOrEmpty(AppSettings.GetInstance().AuthToken)) return;
-            var src = e.OriginalSource as System.Windows.FrameworkElement;
-            var fe = src;
+            var fe = e.OriginalSource as System.Windows.FrameworkElement;
             while (fe is not null)
             {
                 if (fe is System.Windows.Controls.Button) return;

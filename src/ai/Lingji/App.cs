@@ -97,9 +97,7 @@ namespace App.Login
         {
             try
             {
-                var v = await ApiClient.GetInstance().CheckForUpdateAsync();
-                string latestVer = v.Item1;
-                string downloadUrl = v.Item2;
+                var (latestVer, downloadUrl) = await ApiClient.GetInstance().CheckForUpdateAsync();
                 if (!string.IsNullOrEmpty(latestVer) && !string.IsNullOrEmpty(downloadUrl))
                 {
                     var cur = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
