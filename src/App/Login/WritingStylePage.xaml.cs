@@ -172,16 +172,16 @@ namespace App.Login
         private void RenderCustomStyles()
         {
             customStylesPanel.Children.Clear();
-            var drafts = BackendClient.GetInstance().GetStyles();
+            var styles = BackendClient.GetInstance().GetStyles();
 
-            if (drafts.Count == 0)
+            if (styles.Count == 0)
             {
                 emptyCustomText.Visibility = System.Windows.Visibility.Visible;
                 return;
             }
             emptyCustomText.Visibility = System.Windows.Visibility.Collapsed;
 
-            foreach (var d in drafts)
+            foreach (var d in styles)
             {
                 var card = new System.Windows.Controls.Border
                 {
